@@ -1,0 +1,8 @@
+namespace DanceWizard.Controls
+{
+    public enum FilterResult
+    {
+        Match = 0,
+        NoMatch = 1,
+    }
+}
