@@ -13,7 +13,6 @@ using System.Windows.Data;
 using Microsoft.Win32;
 using Serilog;
 using UIElement = System.Windows.UIElement;
-using Syncfusion.Licensing;
 using System.Text;
 
 namespace DanceWizard
@@ -62,7 +61,6 @@ namespace DanceWizard
         private App()
         {
             LockObject = new object();
-            Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
             ApplicationCommands.Help.InputGestures.Clear();
             ApplicationCommands.Help.InputGestures.Add(new KeyGesture(Key.F1, ModifierKeys.Control));
 

@@ -1,11 +1,9 @@
 using System;
 using System.Media;
 using Serilog;
-using Ookii.Dialogs.Wpf;
 
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
-using NAudio.Wave.SampleProviders.ExtensionMethods;
 using System.IO;
 
 namespace DanceWizard

@@ -1,12 +1,10 @@
 using System;
 using System.Media;
 using Serilog;
-using Ookii.Dialogs.Wpf;
 
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
-using NAudio.Wave.SampleProviders.ExtensionMethods;
 
 namespace DanceWizard
 {

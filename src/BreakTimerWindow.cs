@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 using DanceWizard.Controls;
-using ExtensionMethods;
 using Microsoft.Win32;
 using NAudio.Wave;
 using Serilog;
@@ -14,14 +13,6 @@ using Serilog;
 
 namespace DanceWizard
 {
-    public enum AlarmSoundSource
-    {
-        PlayNothing,
-        PlayCurrentDanceMusic,
-        PlayNextDanceMusic,
-        PlaySelectedAudioFile
-    }
-
     public class AlarmSound
     {
         public AlarmSoundSource AlarmSoundSource { get; private set; }

@@ -212,7 +212,7 @@ namespace DanceWizard
             }
 
             //First - we must remove the fixes needed records for this dance in both DM and DW's help table for them.
-            RemoveFixesNeededRecords(dance, force: true);
+            RemoveFixesNeededRecords(dance, skipWriteAccessPrompt: true);
 
             OleDbCommand cmd = new OleDbCommand("DELETE FROM Dances WHERE [ID] = ?", DatabaseConnection);
             cmd.Parameters.Add("@ID", OleDbType.VarWChar).Value = dance.Id;

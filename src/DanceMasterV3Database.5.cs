@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.OleDb;
 
 using Serilog;
-using DanceWizard.ViewModels;
 using DanceWizard.Controls;
 using DanceWizard.RemoteControl;
 using DanceWizard.RemoteControl.X10;

@@ -1,4 +1,3 @@
-using ADODB;
 using ADOX;
 using Serilog;
 using System;

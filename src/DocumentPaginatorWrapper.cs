@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
-using System.Windows.Printing;
 using System.Windows.Markup;
 using System.Windows.Xps.Packaging;
 using System.Windows.Controls;

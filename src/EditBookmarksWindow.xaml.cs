@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using Serilog;
 using DanceWizard.Controls;
-using DanceWizard.Util;
 
 namespace DanceWizard
 {

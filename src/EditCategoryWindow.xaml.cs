@@ -402,7 +402,7 @@ namespace DanceWizard
 
                     question.ListDefaultColumnSort.Add(new Controls.CustomListViewSortDescription("Dance Name", ListSortDirection.Ascending));
                     question.ListDefaultColumnSort.Add(new Controls.CustomListViewSortDescription(nameof(Rhythm), ListSortDirection.Ascending));                    
-                    question.ListDefaultColumnSort.Add(new Controls.CustomListViewSortDescription(nameof(Phase), ListSortDirection.Ascending));                    
+                    question.ListDefaultColumnSort.Add(new Controls.CustomListViewSortDescription("Phase", ListSortDirection.Ascending));                    
                     question.ListDefaultColumnSort.Add(new Controls.CustomListViewSortDescription(nameof(Category), ListSortDirection.Ascending));
 
                     question.ShowDialog();    
@@ -427,7 +427,7 @@ namespace DanceWizard
                     {
                         if (isSaved)
                         {
-                            isSaved = DanceDatabase.SaveToDatabase(dance, bulkUpdate: true);
+                            isSaved = DanceDatabase.SaveToDatabase(dance, skipWriteAccessPrompt: true);
                         }
                         else
                         {

@@ -392,7 +392,7 @@ namespace DanceWizard
                   CustomDialogButton.YesNoSkipCancel,
                   Path.GetFileName(module.ModuleFileName) + " currently exists.", "Proceed with overwrite?");
                 if (multipleModules)
-                  myDialog.SetCheckBoxInfo("Enable remaining overwrites without asking", IsChecked: false);
+                  myDialog.SetCheckBoxInfo("Enable remaining overwrites without asking", checkBoxIsChecked: false);
                 myDialog.ShowDialog();
                 Log.Information("ExportDancesWindow: Overwrite existing module '{File}' Choice: {Choice}", module.ModuleFileName, myDialog.Choice);
                 switch (myDialog.Choice)
@@ -525,7 +525,7 @@ namespace DanceWizard
           if (overwriteExistingModule == false)
             {
             CustomDialogBox myDialog2 = new CustomDialogBox("Allow Module Overwrite", CustomDialogButton.YesNo,
-              Path.GetFileName(module.ModuleFileName) + " currently exists.", "Proceed with overwrite?", null, withCheckBox: false);
+              Path.GetFileName(module.ModuleFileName) + " currently exists.", "Proceed with overwrite?", null, checkBoxIsChecked: false);
             myDialog2.ShowDialog();
             Log.Information("ExportDancesWindow: Overwrite existing module '{File}' Choice: {Choice}", module.ModuleFileName, myDialog2.Choice);
             switch (myDialog2.Choice)

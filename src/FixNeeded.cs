@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-using ExtensionMethods;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;

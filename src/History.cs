@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ExtensionMethods;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;

@@ -62,11 +62,11 @@ namespace DanceWizard
     	DifferencesList.DefaultColumnSort.Add(new Controls.CustomListViewSortDescription("Field", ListSortDirection.Ascending));
 
       var columns = new System.Collections.ObjectModel.ObservableCollection<CustomListViewColumn>();
-      var column = new CustomListViewColumn(true, "Import?", "Valid");
+      var column = new CustomListViewColumn(true, "Import?", "Valid", (IValueConverter)null);
       column.GridViewColumn.CellTemplate = (DataTemplate)this.DifferencesList.Resources["checkedListBoxTemplate"];
-      columns.Add(new CustomListViewColumn(false, "Field", "Key"));
-      columns.Add(new CustomListViewColumn(false, "Dance Being Imported", "Value1"));
-      columns.Add(new CustomListViewColumn(false, "Existing Dance", "Value2"));
+      columns.Add(new CustomListViewColumn(false, "Field", "Key", (IValueConverter)null));
+      columns.Add(new CustomListViewColumn(false, "Dance Being Imported", "Value1", (IValueConverter)null));
+      columns.Add(new CustomListViewColumn(false, "Existing Dance", "Value2", (IValueConverter)null));
       this.AppContext.AddDanceColumnsToColumnsCollection("", columns, null);
 
       // Configure the data display

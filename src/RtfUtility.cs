@@ -1,4 +1,3 @@
-using DanceLibrary;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -7,11 +7,8 @@ namespace DanceWizard
   using System.Windows.Threading;
   using System.Windows.Media.Animation;
   using System.Windows.Controls.Primitives;
-  using System.Management;
   using Microsoft.Win32;
-  using Ookii.Dialogs.Wpf;
   using NAudio.Wave;
-  using SoundTouch.NAudioSupport;
 
   using RemoteControl;
   #endregion Imports

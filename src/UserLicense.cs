@@ -5,7 +5,6 @@ using System.Windows;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;
-using Standard.Licensing;
 
 namespace DanceWizard
 {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using DanceWizard.Controls;
 using System.Printing;
-using Standard;
 using System.Linq;
 using System.Windows.Interop;
 using System.Windows.Markup;

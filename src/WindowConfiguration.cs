@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 
-using ExtensionMethods;
 using Microsoft.Win32;
 using Serilog;
 using Serilog.Core;

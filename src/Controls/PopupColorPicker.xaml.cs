@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Data;
 using System.Windows.Controls.Primitives;
 using System.Drawing;
 using ColorPicker.Models;

@@ -6,7 +6,6 @@ namespace DanceWizard.RemoteControl
   using System.Collections.Generic;
   using System.Diagnostics;
   using System.ComponentModel;
-  using System.Speech.Recognition;
   using Serilog;
   #endregion Imports
 
