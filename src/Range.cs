@@ -59,6 +59,16 @@ namespace DanceWizard
             return IsValid() && range.IsValid() && range.ContainsValue(Minimum) && range.ContainsValue(Maximum);
         }
 
+        // Does this range contain the given value?
+        //
+        // |S---------------S|
+        //          V
+        //
+        public bool ContainsValue(T value)
+        {
+            return Minimum.CompareTo(value) <= 0 && value.CompareTo(Maximum) <= 0;
+        }
+
         // Does this range contain the given range?
         //
         // |S---------------S|

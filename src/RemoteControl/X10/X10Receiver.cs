@@ -20,6 +20,20 @@ namespace DanceWizard.RemoteControl.X10
       thread.Start();
     }
 
+    private void Init()
+    {
+      try
+      {
+        ActiveHome = new ActiveHome();
+        ActiveHome.RecvAction += ActiveHome_RecvAction;
+        Log.Information("X10RemoteReceiver: Initialized");
+      }
+      catch (Exception ex)
+      {
+        Log.Warning("X10RemoteReceiver: Init Exception: {@Exception}", ex);
+      }
+    }
+
     private void ActiveHome_RecvAction(object bszAction, object bszParm1,
       object bszParm2, object bszParm3, object bszParm4,
       object bszParm5, object bszReserved)
