@@ -242,7 +242,7 @@ namespace DanceWizard
                         {
                             countToRead = this.LeftChannel.Read(sourceBuffer, 0, remaining);
 
-                            this.CopyAudioToOutputBuffer(buffer, offset + countLeft, Channel.Left, sourceBuffer, countToRead);
+                            this.CopyAudioToOutputBuffer(buffer, offset + countLeft * 2, Channel.Left, sourceBuffer, countToRead);
                             countLeft += countToRead;
                         }
                     }
@@ -276,7 +276,7 @@ namespace DanceWizard
                         {
                             countToRead = this.RightChannel.Read(sourceBuffer, 0, remaining);
 
-                            this.CopyAudioToOutputBuffer(buffer, offset + countRight, Channel.Right, sourceBuffer, countToRead);
+                            this.CopyAudioToOutputBuffer(buffer, offset + countRight * 2, Channel.Right, sourceBuffer, countToRead);
                             countRight += countToRead;
                         }
                     }
