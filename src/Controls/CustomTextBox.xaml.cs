@@ -40,7 +40,7 @@ namespace DanceWizard.Controls
 		}
 		#endregion PromptText
 		#region TextAlignment
-		public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(CustomTextBox), new UIPropertyMetadata(null));
+		public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(CustomTextBox), new UIPropertyMetadata(TextAlignment.Left));
 		[Description("Prompt text to display."), Category("CustomTextBox"), DefaultValue(null)]
 		public TextAlignment TextAlignment
 		{
