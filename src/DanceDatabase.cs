@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.OleDb;
 using DanceWizard.Controls;
 using DanceWizard.RemoteControl;
@@ -65,6 +66,7 @@ namespace DanceWizard
         public abstract bool AddBugReportToDatabase(BugReport bugReport, bool skipWriteAccessPrompt = false);
         public abstract bool UpdateBugReportInDatabase(BugReport bugReport, bool skipWriteAccessPrompt = false);
         public abstract bool RemoveBugReportFromDatabase(BugReport bugReport, bool skipWriteAccessPrompt = false);
+        public abstract List<BugReport> ReadBugReports();
 
         public abstract bool AddDanceField_DateAdded(bool skipWriteAccessPrompt = false);
         public abstract bool AddDanceField_LastModified(bool skipWriteAccessPrompt = false);

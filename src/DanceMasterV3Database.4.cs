@@ -147,7 +147,7 @@ namespace DanceWizard
                 cmd.Parameters.Add("VoiceIntrosFile", OleDbType.VarWChar).Value = dance.VoiceIntrosFileName;
 
             if (Configuration.DanceHasField_StarsRating)
-                cmd.Parameters.Add("StarsRating", OleDbType.Integer).Value = dance.StarsRating;
+                cmd.Parameters.Add("StarsRating", OleDbType.Integer).Value = (object)dance.StarsRating ?? DBNull.Value;
 
             if (Configuration.DanceHasField_AlwaysUnmuteVoiceCues)
                 cmd.Parameters.Add("AlwaysUnmuteVoiceCues", OleDbType.Boolean).Value = dance.AlwaysUnmuteVoiceCues;

@@ -669,5 +669,28 @@ namespace DanceWizard {
             return true;
         }
 
+        public override List<BugReport> ReadBugReports() {
+            List<BugReport> bugReports = new List<BugReport>();
+
+            if (Configuration.HasTable_BugReports) {
+                OleDbDataAdapter adapter = new OleDbDataAdapter(new OleDbCommand("SELECT * FROM BugReports", DatabaseConnection));
+                DataTable dt = new DataTable();
+                adapter.Fill(dt);
+
+                foreach (DataRow r in dt.Rows) {
+                    BugReport bugReport = new BugReport();
+                    bugReport.Id = (int)r["Id"];
+                    bugReport.Guid = Guid.Parse((string)r["Guid"]);
+                    bugReport.CreationDate = (DateTime)r["CreationDate"];
+                    // An unsent report was stored with DateTime.MinValue, which the database keeps as OLE date 0
+                    bugReport.EmailedDate = r.IsNull("EmailedDate") || ((DateTime)r["EmailedDate"]).ToOADate() == 0 ? DateTime.MinValue : (DateTime)r["EmailedDate"];
+                    bugReport.ShortDescription = r.IsNull("ShortDescription") ? "" : (string)r["ShortDescription"];
+                    bugReports.Add(bugReport);
+                }
+            }
+
+            return bugReports;
+        }
+
     }
 }

@@ -814,7 +814,7 @@ namespace DanceWizard
                 // PDF (standardized cue sheet)
 
                 suggestedFileName = baseName + " (Standardized).pdf";
-                if (Dance.CueSheetFileName.Length == 0)
+                if (Dance.StandardizedCueSheetFileName.Length == 0)
                 {
                     if (suggestedFileName.Length <= DanceDatabase.Configuration.MaxLength_Dance_CueSheetFileName)
                     {
