@@ -888,30 +888,6 @@ namespace DanceWizard
             }
         }
 
-        public int ManualBackupCumulativeRuns
-        {
-            get { return Settings.GetValue(DatabaseSpecificSettingsKey, "ManualBackupCumulativeRuns", 0); }
-            set { Settings.SetValue(DatabaseSpecificSettingsKey, "ManualBackupCumulativeRuns", value); Notify("ManualBackupCumulativeRuns"); }
-        }
-
-        public bool AutomaticBackupEnabled
-        {
-            get { return Settings.GetValue(DatabaseSpecificSettingsKey, "AutomaticBackupEnabled", false); }
-            set { Settings.SetValue(DatabaseSpecificSettingsKey, "AutomaticBackupEnabled", value); Notify("AutomaticBackupEnabled"); }
-        }
-
-        public int AutomaticBackupCumulativeRuns
-        {
-            get { return Settings.GetValue(DatabaseSpecificSettingsKey, "AutomaticBackupCumulativeRuns", 0); }
-            set { Settings.SetValue(DatabaseSpecificSettingsKey, "AutomaticBackupCumulativeRuns", value); Notify("AutomaticBackupCumulativeRuns"); }
-        }
-
-        public int AutomaticBackupMaximumBackups
-        {
-            get { return Settings.GetValue(DatabaseSpecificSettingsKey, "AutomaticBackupMaximumBackups", 10); }
-            set { Settings.SetValue(DatabaseSpecificSettingsKey, "AutomaticBackupMaximumBackups", value); Notify("AutomaticBackupMaximumBackups"); }
-        }
-
         //==  SaveInstallationData  ===============================================
         /// <summary>
         /// Write the installation's locations and the values kept for the database in use to a settings store,
@@ -936,10 +912,6 @@ namespace DanceWizard
             settings.SetValue(section, "AddDateToManualBackupFileName", AddDateToManualBackupFileName);
             settings.SetValue(section, "ManualBackupRemindersEnabled", ManualBackupRemindersEnabled);
             settings.SetValue(section, "ManualBackupReminderAfterDays", ManualBackupReminderAfterDays);
-            settings.SetValue(section, "ManualBackupCumulativeRuns", ManualBackupCumulativeRuns);
-            settings.SetValue(section, "AutomaticBackupEnabled", AutomaticBackupEnabled);
-            settings.SetValue(section, "AutomaticBackupCumulativeRuns", AutomaticBackupCumulativeRuns);
-            settings.SetValue(section, "AutomaticBackupMaximumBackups", AutomaticBackupMaximumBackups);
         } //============================================= SaveInstallationData ===
 
         #endregion Values remembered for each database

@@ -83,6 +83,7 @@ namespace DanceWizard
         {
             this.Dance = dance;
             this.CueCard = cueCard;
+            Notify("WindowTitle");
             this.OriginalBookmarkList.Clear();
             this.BookmarkList.Clear();
 
