@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using Serilog;
@@ -66,6 +67,8 @@ namespace DanceWizard
         //==========================================================================
         public void Initialize()
         {
+            // Dance modules name their entries in code page 437 (DanceModule.cs), which .NET provides only on request
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             DanceWizardVersion = typeof(AppContext).Assembly.GetName().Version.ToString();
             __CurrentTime = DateTime.Now;
 
@@ -363,6 +366,53 @@ namespace DanceWizard
 
         #endregion Licence
 
+        #region Music durations
+
+        private int __MusicDurationScanNumber;
+
+        // The background scan that stores the music durations the database does not hold yet
+        public BackgroundDurationScanState MusicDurationScanState { get; private set; }
+
+        //==  ScanMusicDurations  =================================================
+        /// <summary>
+        /// Measure, in the background, the music of each dance whose duration the database does not hold yet and
+        /// store it (DanceDatabase.UpdateMusicDuration), so that playlists can add up their times. The scan pauses
+        /// while the database is closed for a backup, and ends when a database is opened or a write is refused.
+        /// </summary>
+        //==========================================================================
+        private async void ScanMusicDurations()
+        {
+            int scanNumber = __MusicDurationScanNumber;
+            if (!DanceDatabase.Configuration.DanceHasField_MusicDuration)
+            {
+                return;
+            }
+
+            MusicDurationScanState = BackgroundDurationScanState.Running;
+            Log.Information("AppContext: Music duration scan of {File} started", DatabaseFileName);
+            foreach (Dance dance in DanceList.Where(d => d.MusicDuration == TimeSpan.Zero && d.HasMusicFileName()).ToList())
+            {
+                string musicFileName = Path.Combine(dance.MusicDirectoryPath, dance.MusicFileName);
+                AudioFileInfo info = await Task.Run(() => Utility.GetAudioInfo(musicFileName));
+                while (MusicDurationScanState == BackgroundDurationScanState.Paused && scanNumber == __MusicDurationScanNumber)
+                {
+                    await Task.Delay(1000);
+                }
+                if (scanNumber != __MusicDurationScanNumber)
+                {
+                    return;
+                }
+                if (info.IsValid && !DanceDatabase.UpdateMusicDuration(dance, info.Duration))
+                {
+                    break;
+                }
+            }
+            MusicDurationScanState = BackgroundDurationScanState.Completed;
+            Log.Information("AppContext: Music duration scan of {File} ended", DatabaseFileName);
+        } //============================================= ScanMusicDurations ===
+
+        #endregion Music durations
+
         #region Remote control
 
         public X10Receiver X10Receiver { get; private set; }
@@ -475,6 +525,9 @@ namespace DanceWizard
         //==========================================================================
         public bool OpenDatabase(string fileName)
         {
+            // The music duration scan of the database in use ends here
+            __MusicDurationScanNumber++;
+
             if (String.IsNullOrWhiteSpace(fileName) || !File.Exists(fileName))
             {
                 Log.Warning("AppContext: OpenDatabase: {File} does not exist", fileName);
@@ -493,6 +546,7 @@ namespace DanceWizard
 
             RememberDatabaseFileName(fileName);
             Log.Information("AppContext: Database {File} opened", fileName);
+            ScanMusicDurations();
             return true;
         } //===================================================== OpenDatabase ===
 
@@ -507,6 +561,7 @@ namespace DanceWizard
             Notify("DatabaseFileName");
             Notify("DatabaseSpecificSettingsKey");
             Notify("DatabaseMRUList");
+            Notify("CurrentVenue");
         }
 
         //==  ChangeDatabase  =====================================================
@@ -543,6 +598,16 @@ namespace DanceWizard
 
             Log.Information("AppContext: ChangeDatabase from {OldFile} to {NewFile}", DatabaseFileName, fileName);
 
+            // The playlist holds dances of the database in use: its changes are saved or discarded, then it is emptied
+            if (App.SelectionWindow != null)
+            {
+                if (!App.SelectionWindow.PlaylistView.DiscardUnsavedChanges())
+                {
+                    return;
+                }
+                App.SelectionWindow.PlaylistView.ClearPlaylist();
+            }
+
             string previousFileName = DatabaseFileName;
             if (!OpenDatabase(fileName))
             {
@@ -558,6 +623,14 @@ namespace DanceWizard
         {
             Log.Information("AppContext: CloseDatabaseForBackup {File}", DatabaseFileName);
             DanceDatabase.CloseDatabase();
+            if (MusicDurationScanState == BackgroundDurationScanState.Running)
+            {
+                MusicDurationScanState = BackgroundDurationScanState.Paused;
+            }
+            // The pooled OleDb connection and the catalog's ADO connection keep the file open until released
+            System.Data.OleDb.OleDbConnection.ReleaseObjectPool();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         } //=========================================== CloseDatabaseForBackup ===
 
         //==  ReopenDatabaseAfterBackup  ==========================================
@@ -569,6 +642,10 @@ namespace DanceWizard
             try
             {
                 DanceDatabase.ConnectToDatabase(DatabaseFileName);
+                if (MusicDurationScanState == BackgroundDurationScanState.Paused)
+                {
+                    MusicDurationScanState = BackgroundDurationScanState.Running;
+                }
             }
             catch (Exception e)
             {
@@ -766,7 +843,17 @@ namespace DanceWizard
         public Venue CurrentVenue
         {
             get { return FindVenueById(Settings.GetValue(DatabaseSpecificSettingsKey, "CurrentVenueId", 0)); }
-            set { Settings.SetValue(DatabaseSpecificSettingsKey, "CurrentVenueId", value == null ? 0 : value.Id); Notify("CurrentVenue"); }
+            set
+            {
+                // The venue selector of the main window sets null when the venue list is emptied to read a
+                // database (again): the choice of that database is kept
+                if ((value == null) && (VenueList.Count == 0))
+                {
+                    return;
+                }
+                Settings.SetValue(DatabaseSpecificSettingsKey, "CurrentVenueId", value == null ? 0 : value.Id);
+                Notify("CurrentVenue");
+            }
         }
 
         public ObservableCollection<History> HistoryList { get; } = new ObservableCollection<History>();

@@ -259,7 +259,8 @@ namespace DanceWizard
             }
 
             // The record comes from another database: the dance is not in this one (yet)
-            Update(new Dance(recordData));
+            // (on the UI thread: a category new to the database is added to AppContext.CategoryList, which windows show)
+            App.Current.Dispatcher.Invoke(() => Update(new Dance(recordData)));
             Id = ImportDanceId;
 
             progressReporter.AppendLine("Dance: " + DisplayName);

@@ -274,13 +274,14 @@ namespace DanceWizard
             Notify("WindowTitle");
         }
 
-        // The range the text gives ("min - max", a single value, or nothing), or null when the text is not one
+        // The range the text gives ("min - max" or nothing), or null when the text is not one (a single value cannot be
+        // stored: the Rhythms table keeps the text form of Range, which is empty when minimum and maximum are equal)
         public static BeatsPerMinuteRange ParseBeatsPerMinute(string text)
         {
             try
             {
                 BeatsPerMinuteRange beatsPerMinute = BeatsPerMinuteRange.Parse(text);
-                if (beatsPerMinute.IsValid() && beatsPerMinute.Minimum >= 0)
+                if (beatsPerMinute.IsValid() && beatsPerMinute.Minimum >= 0 && (beatsPerMinute.Minimum != beatsPerMinute.Maximum || !beatsPerMinute.IsSet))
                 {
                     return beatsPerMinute;
                 }

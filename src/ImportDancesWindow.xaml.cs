@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Microsoft.Win32;
 using DanceWizard.Controls;
 
@@ -218,6 +219,9 @@ namespace DanceWizard
             }
             ExtractionsRunning--;
             Notify("ExtractionInProgress");
+
+            // The Import Dances button follows the end of the extraction without waiting for the next input
+            CommandManager.InvalidateRequerySuggested();
         }
 
         // The database dance of the same name (null: none); setting it gives the dance its differences and status

@@ -548,7 +548,6 @@ namespace DanceWizard
             LoadDancePlayer();
             ShowCueSheets();
             LoadCueCard();
-            SelectedVideoFile = Dance.VideoFileList.FirstOrDefault();
 
             // Update display
 
@@ -560,6 +559,9 @@ namespace DanceWizard
             Notify("CurrentTime");
             Notify("TotalTime");
             Notify("TimeRemaining");
+
+            // After Notify("Dance"): the video selector must show the dance's video list before one of them is selected
+            SelectedVideoFile = Dance.VideoFileList.FirstOrDefault();
         } //=================================================== LoadDance ===
 
         // Stop the dance (which logs it to the history when it has been played), save its cue timing and release the player
@@ -914,6 +916,8 @@ namespace DanceWizard
             {
                 PlayVoiceIntro();
             }
+            // The Voice Intro toggle button shows whether it plays, also when it could not be started
+            Notify("IsVoiceIntroPlaying");
         }
 
         // Play the dance's voice intro (an announcement of the dance) on its own player
@@ -1099,7 +1103,8 @@ namespace DanceWizard
         // Record the moment playing now as needing a fix
         private void MarkFixNeeded(object source)
         {
-            TimeSpan timestamp = CurrentTime;
+            // Whole milliseconds: the FixesNeeded table keeps the timestamp as an integer, and removal matches on it
+            TimeSpan timestamp = TimeSpan.FromMilliseconds((int)CurrentTime.TotalMilliseconds);
             FixNeeded fixNeeded = DanceDatabase.AddFixNeededRecord(Dance, DateTime.Now, timestamp);
             if (fixNeeded != null)
             {

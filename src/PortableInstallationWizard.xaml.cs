@@ -56,14 +56,14 @@ namespace DanceWizard
         public bool BackButtonEnabled
         {
           get { return __BackButtonEnabled; }
-          set { __BackButtonEnabled = value; Notify("BackButtonEnabled"); }
+          set { __BackButtonEnabled = value; Notify("BackButtonEnabled"); System.Windows.Input.CommandManager.InvalidateRequerySuggested(); }
         }
 
         private bool __NextButtonEnabled;
         public bool NextButtonEnabled
         {
           get { return __NextButtonEnabled; }
-          set { __NextButtonEnabled = value; Notify("NextButtonEnabled"); }
+          set { __NextButtonEnabled = value; Notify("NextButtonEnabled"); System.Windows.Input.CommandManager.InvalidateRequerySuggested(); }
         }
 
         private ObservableCollection<DriveChoice> __DriveList;
@@ -1086,6 +1086,7 @@ namespace DanceWizard
 				ConvertToPortablePath(settings, AppContext.DatabaseSpecificSettingsKey, "AddDateToManualBackupFileName");
 				ConvertToPortablePath(settings, AppContext.DatabaseSpecificSettingsKey, "ManualBackupCumulativeRuns");
 				ConvertToPortablePath(settings, AppContext.DatabaseSpecificSettingsKey, "ManualBackupReminderAfterDays");
+				ConvertToPortablePath(settings, AppContext.DatabaseSpecificSettingsKey, "CurrentVenueId");
 
 				settings.CloseDatabase();
 

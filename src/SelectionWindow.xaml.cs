@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -262,6 +263,17 @@ namespace DanceWizard
             if (!PlaylistView.DiscardUnsavedChanges())
             {
                 e.Cancel = true;
+                return;
+            }
+
+            // The other windows are closed first, while they can still ask to save their changes (and refuse)
+            foreach (Window window in Application.Current.Windows.OfType<Window>().Where(window => window != this).ToList())
+            {
+                window.Close();
+            }
+            if (Application.Current.Windows.OfType<Window>().Any(window => window != this && window.IsVisible))
+            {
+                e.Cancel = true;
             }
         }
 
@@ -343,7 +355,14 @@ namespace DanceWizard
 
                 for (int i = 0; i < dances.Count; i++)
                 {
-                    DanceDatabase.DeleteFromDatabase(dances[i]);
+                    if (DanceDatabase.DeleteFromDatabase(dances[i]))
+                    {
+                        // A removed dance can no longer be played from the playlist
+                        foreach (PlaylistEntry entry in AppContext.Playlist.Where(entry => entry.Dance == dances[i]).ToList())
+                        {
+                            AppContext.Playlist.Remove(entry);
+                        }
+                    }
                 }
             }
         }

@@ -94,6 +94,11 @@ namespace DanceWizard
         //=====================================================================
         public static void RaiseWindowToTop(Window window)
         {
+            // A window that hid itself (XpsDocumentWindow showing its document in a RichTextDocumentWindow) stays hidden
+            if (window.Visibility == Visibility.Hidden)
+            {
+                return;
+            }
             if (!window.IsVisible)
             {
                 window.Show();

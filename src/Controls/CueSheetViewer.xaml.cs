@@ -4,15 +4,15 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Media.Imaging;
 using System.Windows.Xps.Packaging;
+using Microsoft.Web.WebView2.Wpf;
 using Serilog;
 
 namespace DanceWizard.Controls
 {
     /// <summary>
-    /// Shows the cue sheet file named by CueSheet: text and RTF files as a document, XPS files in a
-    /// document viewer, pictures as an image; other kinds of files are named as not displayable.
+    /// Shows the cue sheet file named by CueSheet: RTF files as a document, XPS files in a document viewer,
+    /// the others (PDF, text, pictures ...) in the WebView2 browser control, as Edge shows them.
     /// </summary>
     public partial class CueSheetViewer : UserControl
     {
@@ -36,6 +36,8 @@ namespace DanceWizard.Controls
         public CueSheetViewer()
         {
             InitializeComponent();
+            // The browser keeps its data with DanceWizard's temporary files, not beside the program
+            DocumentBrowser.CreationProperties = new CoreWebView2CreationProperties { UserDataFolder = Path.Combine(App.AppContext.UnpackDirectoryPath, "WebView2") };
             ShowCueSheet();
         }
 
@@ -46,11 +48,10 @@ namespace DanceWizard.Controls
         {
             TextViewer.Visibility = Visibility.Collapsed;
             XpsViewer.Visibility = Visibility.Collapsed;
-            ImageViewer.Visibility = Visibility.Collapsed;
+            DocumentBrowser.Visibility = Visibility.Collapsed;
             MessageText.Visibility = Visibility.Collapsed;
             TextViewer.Document = new FlowDocument();
             XpsViewer.Document = null;
-            CueSheetImage.Source = null;
             if (XpsDocument != null)
             {
                 XpsDocument.Close();
@@ -74,11 +75,7 @@ namespace DanceWizard.Controls
                 switch (Path.GetExtension(fileName).ToLowerInvariant())
                 {
                     case ".rtf":
-                        LoadText(fileName, DataFormats.Rtf);
-                        break;
-
-                    case ".txt":
-                        LoadText(fileName, DataFormats.Text);
+                        LoadRtf(fileName);
                         break;
 
                     case ".xps":
@@ -87,24 +84,9 @@ namespace DanceWizard.Controls
                         XpsViewer.Visibility = Visibility.Visible;
                         break;
 
-                    case ".bmp":
-                    case ".gif":
-                    case ".jpg":
-                    case ".jpeg":
-                    case ".png":
-                    case ".tif":
-                    case ".tiff":
-                        BitmapImage image = new BitmapImage();
-                        image.BeginInit();
-                        image.CacheOption = BitmapCacheOption.OnLoad;
-                        image.UriSource = new Uri(fileName);
-                        image.EndInit();
-                        CueSheetImage.Source = image;
-                        ImageViewer.Visibility = Visibility.Visible;
-                        break;
-
                     default:
-                        ShowMessage("Cannot display " + Path.GetFileName(fileName));
+                        DocumentBrowser.Source = new Uri(fileName);
+                        DocumentBrowser.Visibility = Visibility.Visible;
                         break;
                 }
             }
@@ -115,13 +97,13 @@ namespace DanceWizard.Controls
             }
         }
 
-        private void LoadText(string fileName, string dataFormat)
+        private void LoadRtf(string fileName)
         {
             FlowDocument document = new FlowDocument();
             TextRange range = new TextRange(document.ContentStart, document.ContentEnd);
             using (FileStream stream = File.OpenRead(fileName))
             {
-                range.Load(stream, dataFormat);
+                range.Load(stream, DataFormats.Rtf);
             }
             TextViewer.Document = document;
             TextViewer.Visibility = Visibility.Visible;

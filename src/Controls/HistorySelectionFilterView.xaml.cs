@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace DanceWizard.Controls
 {
@@ -19,6 +20,13 @@ namespace DanceWizard.Controls
 
         public static readonly DependencyProperty FilterProperty =
             DependencyProperty.Register("Filter", typeof(HistorySelectionFilter), typeof(HistorySelectionFilterView), new UIPropertyMetadata(null));
+
+        // The category selector's items: EmptyCategory (any category), then the categories of the database
+        public CompositeCollection CategorySelectorItems { get; } = new CompositeCollection
+        {
+            App.AppContext.EmptyCategory,
+            new CollectionContainer { Collection = App.AppContext.CategoryList }
+        };
 
         public HistorySelectionFilterView()
         {

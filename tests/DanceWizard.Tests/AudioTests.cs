@@ -126,24 +126,24 @@ namespace DanceWizard.Tests
             }
         }
 
-        [Theory]
-        [InlineData(AudioProcessingStyle.ExtractLeftChannel)]
-        [InlineData(AudioProcessingStyle.ExtractRightChannel)]
-        [InlineData(AudioProcessingStyle.MixStereoChannels)]
-        public void AudioFileProcessor_ExtractsOrMixesOneChannel(AudioProcessingStyle style)
+        [Fact]
+        public void AudioFileProcessor_ExtractsOrMixesOneChannel()
         {
-            using (AudioFileProcessor processor = new AudioFileProcessor(this.StereoFile, style))
+            foreach (AudioProcessingStyle style in new[] { AudioProcessingStyle.ExtractLeftChannel, AudioProcessingStyle.ExtractRightChannel, AudioProcessingStyle.MixStereoChannels })
             {
-                Assert.Equal(1, processor.WaveFormat.Channels);
-                Assert.Equal(Frames * 4, processor.Length);               // bytes of the mono float stream
-                float[] samples = ReadAll(processor, 1000);
-                Assert.Equal(Frames, samples.Length);
-                for (int i = 0; i < Frames; i++)
+                using (AudioFileProcessor processor = new AudioFileProcessor(this.StereoFile, style))
                 {
-                    float expected = style == AudioProcessingStyle.ExtractLeftChannel ? Left(i)
-                                   : style == AudioProcessingStyle.ExtractRightChannel ? Right(i)
-                                   : Left(i) + Right(i);                  // the mix adds the channels
-                    Assert.Equal(expected, samples[i]);
+                    Assert.Equal(1, processor.WaveFormat.Channels);
+                    Assert.Equal(Frames * 4, processor.Length);               // bytes of the mono float stream
+                    float[] samples = ReadAll(processor, 1000);
+                    Assert.Equal(Frames, samples.Length);
+                    for (int i = 0; i < Frames; i++)
+                    {
+                        float expected = style == AudioProcessingStyle.ExtractLeftChannel ? Left(i)
+                                       : style == AudioProcessingStyle.ExtractRightChannel ? Right(i)
+                                       : Left(i) + Right(i);                  // the mix adds the channels
+                        Assert.Equal(expected, samples[i]);
+                    }
                 }
             }
         }
