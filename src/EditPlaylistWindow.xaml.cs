@@ -47,12 +47,13 @@ namespace DanceWizard
         {
             InitializeComponent();
 
-            this.DataContext = this;
-
             this.Closed += new System.EventHandler(EditPlaylistWindow_Closed);
             Log.Information("EditPlaylistWindow: Opened");
 
             this.WindowConfiguration = new WindowConfiguration("EditPlaylistWindow", 600, 700, double.NaN, double.NaN, WindowState.Normal);
+
+            // Last, once the properties that the XAML binds are set
+            this.DataContext = this;
         }
 
         private void EditPlaylistWindow_Closed(object sender, EventArgs e)

@@ -56,8 +56,6 @@ namespace DanceWizard
 
             this.Processor = processor;
 
-            this.DataContext = this;
-
             this.Closed += new System.EventHandler(PrintHR12ALayoutInsertWindow_Closed);
             Log.Information("PrintHR12ALayoutInsertWindow: Opened {@Processor}", processor);
 
@@ -68,6 +66,9 @@ namespace DanceWizard
 
             // The document on the screen; a document can be shown in only one place, so a new one is printed
             InsertDocumentViewer.Document = CreateLayoutInsertDocument();
+
+            // Last, once the properties that the XAML binds are set
+            this.DataContext = this;
         }
 
         private void PrintHR12ALayoutInsertWindow_Closed(object sender, EventArgs e)

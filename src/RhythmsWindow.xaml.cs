@@ -108,8 +108,6 @@ namespace DanceWizard
         {
             InitializeComponent();
 
-            this.DataContext = this;
-
             this.Closed += new System.EventHandler(RhythmsWindow_Closed);
             Log.Information("RhythmsWindow: Opened");
 
@@ -122,6 +120,9 @@ namespace DanceWizard
             this.RhythmList.RibbonColumnMenuItemsChanged += new EventHandler(RhythmList_RibbonColumnMenuItemsChanged);
 
             this.SelectedRhythm = null;
+
+            // Last, once the properties that the XAML binds are set
+            this.DataContext = this;
         }
 
         private void RhythmList_RibbonColumnMenuItemsChanged(object sender, EventArgs e)

@@ -162,8 +162,6 @@ namespace DanceWizard
 
             InitializeComponent();
 
-            this.DataContext = this;
-
             this.Closing += new System.ComponentModel.CancelEventHandler(SettingsWindow_Closing);
             this.Closed += new System.EventHandler(SettingsWindow_Closed);
             Log.Information("SettingsWindow: Opened");
@@ -178,6 +176,9 @@ namespace DanceWizard
             {
                 SelectedRemoteProcessor = AppContext.RemoteProcessorList[0];
             }
+
+            // Last, once the properties that the XAML binds are set
+            this.DataContext = this;
         }
 
         private void CreateCommands()
