@@ -842,8 +842,6 @@ namespace DanceWizard.Controls
                 return;
             }
 
-            int sourceIndex = dropInfo.DragInfo.SourceIndex;
-
             for (int i = 0; i < dragDropList.Count; i++)
             {
 
@@ -884,7 +882,8 @@ namespace DanceWizard.Controls
                     {
                         if (dropInfo.Effects.HasFlag(DragDropEffects.Move))
                         {
-                            if (targetIndex != sourceIndex)
+                            int sourceIndex = sourceCollection.IndexOf(playlistEntry);
+                            if (sourceIndex != -1)
                             {
                                 sourceCollection.Remove(playlistEntry);
                                 if (sourceIndex < targetIndex)

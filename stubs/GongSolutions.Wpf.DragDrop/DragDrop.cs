@@ -18,6 +18,7 @@ namespace GongSolutions.Wpf.DragDrop
         private const string DataFormat = "GongSolutions.Wpf.DragDrop";
         private static Point dragStartPosition;
         private static DragInfo pendingDrag;
+        private static DragInfo keptSelection;
 
         public static readonly DependencyProperty IsDragSourceProperty =
             DependencyProperty.RegisterAttached("IsDragSource", typeof(bool), typeof(DragDrop), new PropertyMetadata(false, IsDragSource_Changed));
@@ -41,6 +42,7 @@ namespace GongSolutions.Wpf.DragDrop
             {
                 source.PreviewMouseLeftButtonDown += Source_PreviewMouseLeftButtonDown;
                 source.PreviewMouseMove += Source_PreviewMouseMove;
+                source.PreviewMouseLeftButtonUp += Source_PreviewMouseLeftButtonUp;
             }
         }
 
@@ -52,7 +54,8 @@ namespace GongSolutions.Wpf.DragDrop
                 target.DragEnter += (s, a) => HandleDrag(target, a, (h, i) => h.DragEnter(i));
                 target.DragOver += (s, a) => HandleDrag(target, a, (h, i) => h.DragOver(i));
                 target.DragLeave += (s, a) => HandleDrag(target, a, (h, i) => h.DragLeave(i));
-                target.Drop += (s, a) => HandleDrag(target, a, (h, i) => h.Drop(i));
+                // As gong does, the handler's DragOver sets the effects before its Drop.
+                target.Drop += (s, a) => HandleDrag(target, a, (h, i) => { h.DragOver(i); h.Drop(i); });
             }
         }
 
@@ -60,6 +63,7 @@ namespace GongSolutions.Wpf.DragDrop
         {
             ItemsControl source = (ItemsControl)sender;
             pendingDrag = null;
+            keptSelection = null;
 
             object item = ItemUnder(source, e.OriginalSource as DependencyObject);
             if (item == null)
@@ -75,6 +79,25 @@ namespace GongSolutions.Wpf.DragDrop
                 SourceIndex = IndexInList(source.ItemsSource ?? source.Items, item),
                 Data = item,
             };
+
+            // A press without Ctrl or Shift on a row of a multiple selection keeps the selection (the
+            // ListBoxItem would narrow it to the row), so that all the selected rows can be dragged.
+            if (source is ListBox listBox && listBox.SelectedItems.Count > 1 && listBox.SelectedItems.Contains(item) &&
+                (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == 0)
+            {
+                keptSelection = pendingDrag;
+                e.Handled = true;
+            }
+        }
+
+        // If no drag followed a press that kept the selection, the row pressed is selected now.
+        private static void Source_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (sender is ListBox listBox && keptSelection != null && keptSelection == pendingDrag && keptSelection.VisualSource == listBox)
+            {
+                listBox.SelectedItem = keptSelection.Data;
+            }
+            keptSelection = null;
         }
 
         private static void Source_PreviewMouseMove(object sender, MouseEventArgs e)
