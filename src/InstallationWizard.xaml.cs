@@ -873,12 +873,12 @@ namespace DanceWizard
                 Path.GetFileNameWithoutExtension(DatabaseFileName) + "-" + DateTime.Now.ToString("yyyy_MM_dd") + "-UpgradeBackup" + Path.GetExtension(DatabaseFileName));
             bool result = true;
 
-            // The database file cannot be copied while it is connected
-            DanceDatabase.DisconnectFromDatabase();
+            // The database file cannot be copied while it is connected: disconnected as BackupDatabaseWindow does
+            AppContext.CloseDatabaseForBackup();
             try
             {
                 Directory.CreateDirectory(AppContext.DatabaseBackupDirectoryPath);
-                File.Copy(DatabaseFileName, backupFileName, true);
+                Utility.CopyFile(DatabaseFileName, backupFileName);
                 Log.Information("InstallationWizard: Database {File} backed up to {Backup}", DatabaseFileName, backupFileName);
             }
             catch (Exception e)
@@ -887,6 +887,14 @@ namespace DanceWizard
                 CustomDialogBox.ShowDialog("Backup Database Failed", CustomDialogButton.OK,
                     "Backup of dance database\n" + DatabaseFileName + "\nto\n" + backupFileName + "\nfailed.", e.Message);
                 result = false;
+            }
+
+            // The upgrade wizard works on the database in use (whose music duration scan was paused too);
+            // the installation wizard on the database it opened itself, which is not yet AppContext's
+            if (IsUpgrade)
+            {
+                AppContext.ReopenDatabaseAfterBackup();
+                return result;
             }
 
             try

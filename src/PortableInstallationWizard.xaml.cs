@@ -1025,7 +1025,17 @@ namespace DanceWizard
       {
         foreach (var fileToCopy in fileList)
         {
-          if (!Utility.CopyFile(fileToCopy.Item1, fileToCopy.Item2, CopyFileOptions.None, reportProgress)) { return false; }
+          // The database in use is disconnected while it is copied, as BackupDatabaseWindow does
+          bool isDatabase = String.Equals(fileToCopy.Item1, AppContext.DatabaseFileName, StringComparison.OrdinalIgnoreCase);
+          if (isDatabase) { Dispatcher.Invoke(() => AppContext.CloseDatabaseForBackup()); }
+          try
+          {
+            if (!Utility.CopyFile(fileToCopy.Item1, fileToCopy.Item2, CopyFileOptions.None, reportProgress)) { return false; }
+          }
+          finally
+          {
+            if (isDatabase) { Dispatcher.Invoke(() => AppContext.ReopenDatabaseAfterBackup()); }
+          }
           if (!reportProgress(1, 0)) { return false; }
         }
         return true;

@@ -86,6 +86,12 @@ namespace DanceWizard
                 return;
             }
 
+            // The playlist holds dances of the database replaced: its changes are saved or discarded first, as ChangeDatabase does
+            if (App.SelectionWindow != null && !App.SelectionWindow.PlaylistView.DiscardUnsavedChanges())
+            {
+                return;
+            }
+
             // The backup is copied beside the database first, so that a cancelled or failed copy leaves the database as it was
             string restoredCopyFileName = AppContext.DatabaseFileName + ".restore";
 
@@ -132,7 +138,8 @@ namespace DanceWizard
                 {
                     File.Move(restoredCopyFileName, AppContext.DatabaseFileName, true);
 
-                    // The lists hold the replaced database: read the restored one into them
+                    // The lists hold the replaced database: read the restored one into them (the playlist emptied, not "modified")
+                    App.SelectionWindow?.PlaylistView.ClearPlaylist();
                     AppContext.OpenDatabase(AppContext.DatabaseFileName);
                 }
                 Mouse.OverrideCursor = null;

@@ -429,7 +429,8 @@ namespace DanceWizard
             FileMode destinationMode = options.HasFlag(CopyFileOptions.FailIfDestinationExists) ? FileMode.CreateNew : FileMode.Create;
             bool completed = true;
 
-            using (FileStream sourceStream = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+            // FileShare.ReadWrite: a file another program (or DanceWizard) holds open for writing can still be copied
+            using (FileStream sourceStream = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (FileStream destinationStream = new FileStream(destination, destinationMode, FileAccess.Write, FileShare.None))
             {
                 byte[] buffer = new byte[1024 * 1024];
