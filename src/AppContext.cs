@@ -778,6 +778,8 @@ namespace DanceWizard
         {
             if (!CategoryList.Contains(category))
             {
+                // The saved category takes the place of one of its name that was listed only from the dances
+                CategoryList.Remove(CategoryList.FirstOrDefault(c => String.Equals(c.Name, category.Name, StringComparison.CurrentCultureIgnoreCase)));
                 InsertCategory(category);
             }
         }

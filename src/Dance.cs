@@ -468,6 +468,10 @@ namespace DanceWizard
         //===========================================================================
         public void Update(Dance other)
         {
+            if (other == this)
+            {
+                return;     // the lists would be cleared before being copied from themselves
+            }
             Id = other.Id;
             Name = other.Name;
             Choreographer = other.Choreographer;
@@ -622,7 +626,7 @@ namespace DanceWizard
             {
                 if (!Equals(value1, value2))
                 {
-                    differences.Add(new Difference(key, value1, value2));
+                    differences.Add(new Difference(key, value1?.ToString(), value2?.ToString()));   // text: the list sorts by it
                 }
             }
             string Categories(Dance dance)
@@ -1383,6 +1387,7 @@ namespace DanceWizard
             get { return __MusicDuration; }
             set
             {
+                value = TimeSpan.FromMilliseconds(Math.Round(value.TotalMilliseconds));    // whole milliseconds, as the database keeps it
                 if (__MusicDuration != value)
                 {
                     __MusicDuration = value;

@@ -646,6 +646,7 @@ namespace DanceWizard
                 }
             }
 
+            dance.LastModified = DateTime.Now;
             var sqlFieldNames = "[Name], [Choreographer], [Comments], [Rhythm], [Rhythm2], [Rhythm3], [Phase], [Plus], [Unphased], [Plus1], [Plus2], [SigFig1], [SigFig2], [SigFig3], [SigFig4], [Volume], [QVolume], [Balance], [Active], [NeedsRevision], [Classic], [Preferred], [DanceSoundFile], [CueCardFile], [QFileName], [FullCuesPath], [Speed], [SpeedAdj], [QOffset], [QState], [ScrollOffset], [Category], [Category2], [Category3], [Category4], [Bookmark1], [BM1Name], [Bookmark2], [BM2Name], [Bookmark3], [BM3Name], [Bookmark4], [BM4Name], [Bookmark5], [BM5Name], [Bookmark6], [BM6Name], [Bookmark7], [BM7Name], [Bookmark8], [BM8Name], [Bookmark9], [BM9Name]";
             var sqlParms = "?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?";
             if (Configuration.DanceHasField_Artist)

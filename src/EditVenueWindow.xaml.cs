@@ -397,7 +397,7 @@ namespace DanceWizard
 
             if (SaveChanges())
             {
-                LoadVenue(new Venue(), null);
+                LoadVenue(new Venue() { LoggingStyle = LoggingStyle.Dance }, null);
             }
         }
 

@@ -78,7 +78,7 @@ namespace DanceWizard
             this.Id = NewVenueId;
             this.Name = "";
             this.VenueType = VenueType.Club;
-            this.LoggingStyle = LoggingStyle.Dance;
+            this.LoggingStyle = LoggingStyle.None;
             this.Hall = "";
             this.Address = "";
             this.AddressContinued = "";
