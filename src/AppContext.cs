@@ -446,6 +446,11 @@ namespace DanceWizard
 
         private void StartRemoteControl()
         {
+            if (!IsFeatureEnabled(LicensedFeature.RemoteControlSupport))
+            {
+                Log.Information("AppContext: X10 remote control needs a license");
+                return;
+            }
             try
             {
                 X10Receiver = new X10Receiver();

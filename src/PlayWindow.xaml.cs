@@ -12,6 +12,7 @@ using NAudio.Wave;
 using Serilog;
 using DanceWizard.Controls;
 using DanceWizard.RemoteControl;
+using DanceWizard.RemoteControl.X10;
 
 namespace DanceWizard
 {
@@ -52,6 +53,7 @@ namespace DanceWizard
         public OperationCommand ToggleVoiceIntroCommand { get; private set; }
         public OperationCommand PreviousEntryCommand { get; private set; }
         public OperationCommand NextEntryCommand { get; private set; }
+        public OperationCommand CueCardModeCommand { get; private set; }     // The Timing and Testing modes
         public OperationCommand MarkCueCommand { get; private set; }
         public OperationCommand PlayFromBookmarkCommand { get; private set; }
         public OperationCommand EditBookmarksCommand { get; private set; }
@@ -401,6 +403,9 @@ namespace DanceWizard
 
             // Cue card, bookmarks and fixes needed
 
+            CueCardModeCommand = new OperationCommand(o => CueCardMode = (CueCardMode)o,
+                delegate (object o) { return AppContext.IsFeatureEnabled(LicensedFeature.CueCardTimingAndKaraoke); }); // CanExecute
+
             MarkCueCommand = new OperationCommand(MarkCue,
                 delegate (object o) { return CueCardMode == CueCardMode.Timing && NextCueIndex < CueList.Count; }); // CanExecute
 
@@ -411,21 +416,22 @@ namespace DanceWizard
                 delegate (object o) { return Dance != null; }); // CanExecute
 
             MarkFixNeededCommand = new OperationCommand(MarkFixNeeded,
-                delegate (object o) { return Dance != null && Dance.Id >= 0 && DanceDatabase.Configuration.HasTable_FixesNeeded; }); // CanExecute
+                delegate (object o) { return Dance != null && Dance.Id >= 0 && DanceDatabase.Configuration.HasTable_FixesNeeded
+                                             && AppContext.IsFeatureEnabled(LicensedFeature.AdvancedFixesNeededFeature); }); // CanExecute
 
             RemoveFixNeededCommand = new OperationCommand(RemoveFixNeeded,
-                delegate (object o) { return SelectedFixNeeded != null; }); // CanExecute
+                delegate (object o) { return SelectedFixNeeded != null && AppContext.IsFeatureEnabled(LicensedFeature.AdvancedFixesNeededFeature); }); // CanExecute
 
             // Video
 
             PlayVideoCommand = new OperationCommand(PlayVideo,
-                delegate (object o) { return SelectedVideoFile != null; }); // CanExecute
+                delegate (object o) { return SelectedVideoFile != null && AppContext.IsFeatureEnabled(LicensedFeature.VideoPlayerFeature); }); // CanExecute
 
             PauseVideoCommand = new OperationCommand(PauseVideo,
-                delegate (object o) { return SelectedVideoFile != null; }); // CanExecute
+                delegate (object o) { return SelectedVideoFile != null && AppContext.IsFeatureEnabled(LicensedFeature.VideoPlayerFeature); }); // CanExecute
 
             StopVideoCommand = new OperationCommand(StopVideo,
-                delegate (object o) { return SelectedVideoFile != null; }); // CanExecute
+                delegate (object o) { return SelectedVideoFile != null && AppContext.IsFeatureEnabled(LicensedFeature.VideoPlayerFeature); }); // CanExecute
 
             // Main Functions
 
@@ -1336,7 +1342,7 @@ namespace DanceWizard
             else
             {
                 currentIndex = FindCurrentCue(CurrentTime + Dance.CueHighlightOffset);
-                highlight = CueList.Any(cue => cue.TimeStampIsValid());
+                highlight = CueList.Any(cue => cue.TimeStampIsValid()) && AppContext.IsFeatureEnabled(LicensedFeature.CueCardTimingAndKaraoke);
             }
             if ((currentIndex == HighlightedCueIndex) && (highlight == CueHighlightingEnabled))
             {
@@ -1464,11 +1470,21 @@ namespace DanceWizard
             SubscribedRemoteProcessors.Clear();
         }
 
-        // The commands arrive on the receiver's thread
+        // The commands arrive on the receiver's thread. Every code set receives every press: of the code sets that
+        // share the press's codes (the house code, and for On and Off the unit codes), only the first one acts on it
         private void RemoteCommandProcessor_CommandReceived(object sender, RemoteCommandReceivedEventArgs e)
         {
             RemoteCommandId commandId = e.RemoteCommand.Id;
-            Dispatcher.BeginInvoke(new Action(() => ProcessRemoteCommand(commandId)));
+            X10CommandProcessor processor = (X10CommandProcessor)sender;
+            bool isUpOrDown = e.RemoteButton == RemoteButton.Up || e.RemoteButton == RemoteButton.Down;
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (AppContext.RemoteProcessorList.OfType<X10CommandProcessor>().FirstOrDefault(p => p.HouseCode == processor.HouseCode &&
+                        (isUpOrDown || p.UnitCodeRange.Minimum == processor.UnitCodeRange.Minimum)) == processor)
+                {
+                    ProcessRemoteCommand(commandId);
+                }
+            }));
         }
 
         //==  ProcessRemoteCommand  =================================================
@@ -1480,7 +1496,7 @@ namespace DanceWizard
         //===========================================================================
         private void ProcessRemoteCommand(RemoteCommandId commandId)
         {
-            if (Dance == null)
+            if ((Dance == null) || !AppContext.IsFeatureEnabled(LicensedFeature.RemoteControlSupport))
             {
                 return;
             }

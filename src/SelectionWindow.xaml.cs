@@ -171,7 +171,8 @@ namespace DanceWizard
             CreateNewDatabaseCommand = new OperationCommand(o => App.ActivateCreateNewDatabaseWindow(), o => true);
             BackupDatabaseCommand = new OperationCommand(o => App.ActivateBackupDatabaseWindow(), o => true);
             RestoreDatabaseCommand = new OperationCommand(o => App.ActivateRestoreDatabaseWindow(), o => true);
-            CreatePortableInstallationCommand = new OperationCommand(o => App.ActivatePortableInstallationWindow(), o => true);
+            CreatePortableInstallationCommand = new OperationCommand(o => App.ActivatePortableInstallationWindow(),
+                                                                      o => AppContext.IsFeatureEnabled(LicensedFeature.PortableDanceWizard));
             ExitCommand = new OperationCommand(o => Close(), o => true);
 
             // Dances

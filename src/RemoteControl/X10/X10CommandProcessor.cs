@@ -17,6 +17,10 @@ namespace DanceWizard.RemoteControl.X10
 
     public List<Range<int>> UnitCodeRanges { get; protected set; }
 
+    // Every code set offers the same items, so the settings' combo boxes keep each set's selection when the set shown changes
+    private static readonly List<Range<int>> SharedUnitCodeRanges = new List<Range<int>> { new Range<int>(1, 8), new Range<int>(9, 16) };
+    private static readonly List<X10Transmitter> SharedTransmitterList = new List<X10Transmitter> { new HR12ATransmitter(), new KR22ATransmitter() };
+
     private List<X10Transmitter> __TransmitterList;
     public List<X10Transmitter> TransmitterList
     {
@@ -90,12 +94,8 @@ namespace DanceWizard.RemoteControl.X10
     public X10CommandProcessor()
     {
       HouseCodes = new List<string> { "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P" };
-      UnitCodeRanges = new List<Range<int>>();
-      UnitCodeRanges.Add(new Range<int>(1, 8));
-      UnitCodeRanges.Add(new Range<int>(9, 16));
-      TransmitterList = new List<X10Transmitter>();
-      TransmitterList.Add(new HR12ATransmitter());
-      TransmitterList.Add(new KR22ATransmitter());
+      UnitCodeRanges = SharedUnitCodeRanges;
+      TransmitterList = SharedTransmitterList;
       SelectedTransmitter = TransmitterList[0];
       HouseCode = "A";
       UnitCodeRange = UnitCodeRanges[0];
@@ -105,12 +105,8 @@ namespace DanceWizard.RemoteControl.X10
       : base(isDanceMasterCodeSet, id, name)
     {
       HouseCodes = new List<string> { "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P" };
-      UnitCodeRanges = new List<Range<int>>();
-      UnitCodeRanges.Add(new Range<int>(1, 8));
-      UnitCodeRanges.Add(new Range<int>(9, 16));
-      TransmitterList = new List<X10Transmitter>();
-      TransmitterList.Add(new HR12ATransmitter());
-      TransmitterList.Add(new KR22ATransmitter());
+      UnitCodeRanges = SharedUnitCodeRanges;
+      TransmitterList = SharedTransmitterList;
       SelectedTransmitter = TransmitterList[0];
       HouseCode = "A";
       UnitCodeRange = UnitCodeRanges[0];
