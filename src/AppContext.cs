@@ -57,7 +57,7 @@ namespace DanceWizard
         {
             __BaseDirectoryPath = "";
             __DatabaseFileName = "";
-            __PlayListCurrentIndex = 0;
+            __PlayListCurrentIndex = -1;
         }
 
         //==  Initialize  =========================================================
@@ -383,7 +383,8 @@ namespace DanceWizard
         private async void ScanMusicDurations()
         {
             int scanNumber = __MusicDurationScanNumber;
-            if (!DanceDatabase.Configuration.DanceHasField_MusicDuration)
+            // Unasked: only where database writes are allowed without a prompt
+            if (!DanceDatabase.Configuration.DanceHasField_MusicDuration || !AppSettings.AllowDatabaseWrites)
             {
                 return;
             }
@@ -667,7 +668,7 @@ namespace DanceWizard
         {
             // The playlist holds dances of the database
             Playlist.Clear();
-            PlayListCurrentIndex = 0;
+            PlayListCurrentIndex = -1;
 
             HistoryList.Clear();
             DanceList.Clear();

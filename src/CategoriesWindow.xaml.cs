@@ -80,6 +80,9 @@ namespace DanceWizard
         // Command to save our current column layout in the database.
         public OperationCommand SaveColumnLayoutCommand { get; private set; }
 
+        // Command to add a category.
+        public OperationCommand AddCategoryCommand { get; private set; }
+
         // Command to edit a category.
         public OperationCommand EditCategoryCommand { get; private set; }
 
@@ -151,6 +154,7 @@ namespace DanceWizard
             this.SizeColumnToFitCommand = new OperationCommand(SizeColumnToFit, o => true);
             this.SizeAllColumnsToFitCommand = new OperationCommand(SizeAllColumnsToFit, o => true);
             this.SaveColumnLayoutCommand = new OperationCommand(SaveColumnLayout, o => true);
+            this.AddCategoryCommand = new OperationCommand(AddCategory, o => true);
             this.EditCategoryCommand = new OperationCommand(EditCategory, o => true);
             this.RemoveCategoryCommand = new OperationCommand(RemoveCategory, o => true);
         }
@@ -173,6 +177,12 @@ namespace DanceWizard
         // Called when properties of the configuration change.
         private void Configuration_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+        }
+
+        // Brings up the edit category window on a new category.
+        private void AddCategory(object source)
+        {
+            App.ActivateEditCategoryWindow(new Category(), null);
         }
 
         // Brings up the edit category window.
@@ -336,6 +346,7 @@ namespace DanceWizard
                 }
                 Utility.AddMenuItem(contextMenu, "Remove Categories From Database", this.RemoveCategoryCommand, null, true);
             }
+            Utility.AddMenuItem(contextMenu, "Add Category", this.AddCategoryCommand, null, true);
         }
     }
 }

@@ -726,6 +726,12 @@ namespace DanceWizard
 
         private void StartPlaying(PlayingState oldState, (bool isMusicPaused, bool isVoicePaused) isPaused)
         {
+            // The break is over: an activated break timer and its alarm music end when a dance plays
+            if (AppContext.BreakTimerActivated)
+            {
+                App.CloseBreakTimerWindow();
+                AppContext.BreakTimerActivated = false;
+            }
             if ((oldState == PlayingState.Stopped) || (oldState == PlayingState.MusicAndVoicePaused))
             {
                 // End a fade out still going on and go on from where playing was stopped or paused

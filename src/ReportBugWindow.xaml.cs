@@ -66,11 +66,6 @@ namespace DanceWizard
             }
             Log.Information("ReportBugWindow: Saved bug report {@Bug}", bugReport);
 
-            if (App.BugReportsWindow != null)
-            {
-                App.BugReportsWindow.LoadBugReports();
-            }
-
             CustomDialogChoice choice = CustomDialogBox.ShowDialog("Bug Report Saved", CustomDialogButton.EmailNowOK,
                 "Your bug report has been saved.",
                 "E-mail it now: your mail program opens with the report for you to address and send.",
@@ -78,6 +73,10 @@ namespace DanceWizard
             if (choice == CustomDialogChoice.EmailNow)
             {
                 BugReportsWindow.EmailBugReport(bugReport);
+            }
+            if (App.BugReportsWindow != null)
+            {
+                App.BugReportsWindow.LoadBugReports();
             }
             Close();
         }

@@ -192,7 +192,8 @@ namespace DanceWizard
             EditPlaylistCommand = new OperationCommand(o => App.ActivateEditPlaylistWindow(), o => true);
             PrintPlaylistCommand = new OperationCommand(o => App.ActivatePrintPlaylistWindow(PlaylistView.PlaylistViewSource.View), o => true);
             ShowBreakTimerCommand = new OperationCommand(o => App.ActivateBreakTimerWindow(false), o => true);
-            StartBreakTimerCommand = new OperationCommand(o => App.ActivateBreakTimerWindow(true), o => true);
+            StartBreakTimerCommand = new OperationCommand(o => App.ActivateBreakTimerWindow(true),
+                                                          o => App.BreakTimerWindow == null || !App.BreakTimerWindow.BreakTimerIsRunning);
 
             // Tools
             HistoryCommand = new OperationCommand(o => App.ActivateHistoryWindow(), o => true);

@@ -46,6 +46,7 @@ namespace DanceWizard
         public OperationCommand SizeColumnToFitCommand { get; private set; }
         public OperationCommand SizeAllColumnsToFitCommand { get; private set; }
         public OperationCommand SaveColumnLayoutCommand { get; private set; }
+        public OperationCommand AddVenueCommand { get; private set; }
         public OperationCommand EditVenueCommand { get; private set; }
         public OperationCommand RemoveVenueCommand { get; private set; }
 
@@ -127,6 +128,7 @@ namespace DanceWizard
             SizeColumnToFitCommand = new OperationCommand(SizeColumnToFit, o => true);
             SizeAllColumnsToFitCommand = new OperationCommand(SizeAllColumnsToFit, o => true);
             SaveColumnLayoutCommand = new OperationCommand(SaveColumnLayout, o => true);
+            AddVenueCommand = new OperationCommand(AddVenue, o => true);
             EditVenueCommand = new OperationCommand(EditVenue, o => true);
             RemoveVenueCommand = new OperationCommand(RemoveVenue, o => true);
         }
@@ -158,6 +160,11 @@ namespace DanceWizard
         #region Events and Command Handling
 
         //** UI event handlers
+
+        private void AddVenue(object source)
+        {
+            App.ActivateEditVenueWindow(new Venue() { LoggingStyle = LoggingStyle.Dance }, null);
+        }
 
         private void EditVenue(object source)
         {
@@ -266,6 +273,7 @@ namespace DanceWizard
                 Utility.AddMenuItem(contextMenu, "Edit Venues", EditVenueCommand);
                 Utility.AddMenuItem(contextMenu, "Remove Venues From Database", RemoveVenueCommand);
             }
+            Utility.AddMenuItem(contextMenu, "Add Venue", AddVenueCommand);
         }
         #endregion
         #endregion
