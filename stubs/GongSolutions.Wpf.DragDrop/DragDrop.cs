@@ -76,7 +76,6 @@ namespace GongSolutions.Wpf.DragDrop
             {
                 VisualSource = source,
                 SourceCollection = source.ItemsSource ?? source.Items,
-                SourceIndex = IndexInList(source.ItemsSource ?? source.Items, item),
                 Data = item,
             };
 
@@ -212,12 +211,6 @@ namespace GongSolutions.Wpf.DragDrop
                 return list.IndexOf(target.Items[target.Items.Count - 1]) + 1;
             }
             return list.Count;
-        }
-
-        private static int IndexInList(IEnumerable collection, object item)
-        {
-            IList list = TypeUtilities.TryGetList(collection);
-            return list == null ? -1 : list.IndexOf(item);
         }
 
         private static object ItemUnder(ItemsControl itemsControl, DependencyObject element)

@@ -19,7 +19,6 @@ namespace GongSolutions.Wpf.DragDrop
         object Data { get; }
         object VisualSource { get; }
         IEnumerable SourceCollection { get; }
-        int SourceIndex { get; }
     }
 
     public interface IDropInfo
@@ -61,7 +60,6 @@ namespace GongSolutions.Wpf.DragDrop
         public object Data { get; set; }
         public object VisualSource { get; set; }
         public IEnumerable SourceCollection { get; set; }
-        public int SourceIndex { get; set; }
     }
 
     internal class DropInfo : IDropInfo
