@@ -300,7 +300,7 @@ namespace DanceWizard
         {
             if (View != null)
             {
-                if (View.CurrentPosition < View.Count - 1)
+                if (View.CurrentPosition < View.Count - 1 && PromptDiscardUnsavedChanges())
                 {
                     View.MoveCurrentToNext();
                     if (View.CurrentItem != null)
@@ -315,7 +315,7 @@ namespace DanceWizard
         {
             if (View != null)
             {
-                if (View.CurrentPosition > 0)
+                if (View.CurrentPosition > 0 && PromptDiscardUnsavedChanges())
                 {
                     View.MoveCurrentToPrevious();
                     if (View.CurrentItem != null)

@@ -311,7 +311,7 @@ namespace DanceWizard
 
         private void NextRhythm()
         {
-            if (View != null && View.CurrentPosition < View.Count - 1)
+            if (View != null && View.CurrentPosition < View.Count - 1 && PromptDiscardUnsavedChanges())
             {
                 View.MoveCurrentToNext();
 
@@ -324,7 +324,7 @@ namespace DanceWizard
 
         private void PreviousRhythm()
         {
-            if (View != null && View.CurrentPosition > 0)
+            if (View != null && View.CurrentPosition > 0 && PromptDiscardUnsavedChanges())
             {
                 View.MoveCurrentToPrevious();
 

@@ -264,7 +264,7 @@ namespace DanceWizard
 
         private void NextVenue()
         {
-            if (View != null && View.CurrentPosition < View.Count - 1)
+            if (View != null && View.CurrentPosition < View.Count - 1 && PromptDiscardUnsavedChanges())
             {
                 View.MoveCurrentToNext();
 
@@ -277,7 +277,7 @@ namespace DanceWizard
 
         private void PreviousVenue()
         {
-            if (View != null && View.CurrentPosition > 0)
+            if (View != null && View.CurrentPosition > 0 && PromptDiscardUnsavedChanges())
             {
                 View.MoveCurrentToPrevious();
 
