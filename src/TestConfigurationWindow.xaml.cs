@@ -20,6 +20,7 @@ namespace DanceWizard
   {
     public TestConfigurationWindow()
     {
+      InitializeComponent();
     }
   }
 }
