@@ -163,6 +163,7 @@ namespace DanceWizard
         private void CategoriesWindow_Closed(Object sender, EventArgs e)
         {
             this.WindowConfiguration.Save();
+            this.DanceDatabase.Configuration.PropertyChanged -= Configuration_PropertyChanged;
             Log.Information("CategoriesWindow: Closed");
         }
 

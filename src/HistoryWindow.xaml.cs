@@ -155,6 +155,7 @@ namespace DanceWizard
             WindowConfiguration.Save();
             Log.Information("HistoryWindow: Closed");
             HistoryList.RibbonColumnMenuItemsChanged -= HistoryList_RibbonColumnMenuItemsChanged;
+            DanceDatabase.Configuration.PropertyChanged -= Configuration_PropertyChanged;
         }
 
         private void SetupHistoryListInformation()

@@ -136,6 +136,7 @@ namespace DanceWizard
         private void VenuesWindow_Closed(object sender, System.EventArgs e)
         {
             this.WindowConfiguration.Save();
+            DanceDatabase.Configuration.PropertyChanged -= Configuration_PropertyChanged;
             Log.Information("VenuesWindow: Closed");
         }
 
