@@ -20,6 +20,9 @@ namespace DanceWizard
 
         public WindowConfiguration WindowConfiguration { get; set; }
 
+        // Kept open until the window closes: the viewer reads the pages from it as they are shown
+        private XpsDocument? xpsDocument;
+
         public XpsDocumentWindow(string title, string xpsFile)
         {
             InitializeComponent();
@@ -33,8 +36,6 @@ namespace DanceWizard
 
             if (File.Exists(xpsFile))
             {
-                XpsDocument? xpsDocument = null;
-
                 try
                 {
                     xpsDocument = new(xpsFile, FileAccess.Read);
@@ -81,8 +82,6 @@ namespace DanceWizard
 
                 // Fit to height shows just one page wide maximum
                 DocViewer.FitToHeight();
-
-                xpsDocument?.Close();
             }
             else
             {
@@ -119,6 +118,7 @@ namespace DanceWizard
         private void XpsDocumentWindow_Closed(object? sender, EventArgs e)
         {
             WindowConfiguration.Save();
+            xpsDocument?.Close();
         }
     }
 }
