@@ -178,6 +178,9 @@ namespace DanceWizard
         // The database the wizard created, so that going back and forth does not create it again
         private string CreatedDatabaseFileName;
 
+        // The database backed up before its update, so that going back and forth does not replace the backup
+        private string BackedUpDatabaseFileName;
+
         private bool SchemaUpdateNeeded
         {
             get
@@ -843,6 +846,8 @@ namespace DanceWizard
 
             if (overwrite)
             {
+                // The database the wizard opened to read its configuration may be the one replaced
+                CloseDatabaseFile();
                 try
                 {
                     File.Delete(DatabaseFileName);
@@ -866,9 +871,14 @@ namespace DanceWizard
             return true;
         }
 
-        // Copy the database to the DatabaseBackups folder before it is updated
+        // Copy the database to the DatabaseBackups folder before it is updated (once, even when the user goes back and forth)
         private bool BackupDatabaseFile()
         {
+            if (DatabaseFileName == BackedUpDatabaseFileName)
+            {
+                return true;
+            }
+
             string backupFileName = Path.Combine(AppContext.DatabaseBackupDirectoryPath,
                 Path.GetFileNameWithoutExtension(DatabaseFileName) + "-" + DateTime.Now.ToString("yyyy_MM_dd") + "-UpgradeBackup" + Path.GetExtension(DatabaseFileName));
             bool result = true;
@@ -880,6 +890,7 @@ namespace DanceWizard
                 Directory.CreateDirectory(AppContext.DatabaseBackupDirectoryPath);
                 Utility.CopyFile(DatabaseFileName, backupFileName);
                 Log.Information("InstallationWizard: Database {File} backed up to {Backup}", DatabaseFileName, backupFileName);
+                BackedUpDatabaseFileName = DatabaseFileName;
             }
             catch (Exception e)
             {
