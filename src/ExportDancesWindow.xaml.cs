@@ -502,7 +502,7 @@ namespace DanceWizard
         if (dance.ProcessingEnabled == true)
           module.DanceList.Add(dance);
         }
-      bool overwriteExistingModule = false;
+      bool overwriteExistingModule = overwriteWithoutPrompting;
       bool promptForNewName = false;
       do
         {
