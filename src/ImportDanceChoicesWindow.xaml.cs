@@ -13,7 +13,7 @@ namespace DanceWizard
       this.DataContext = this;
       this.ContentRendered += new System.EventHandler(this.ImportDanceChoicesWindow_ContentRendered);
       this.Closed += new System.EventHandler(this.ImportDanceChoicesWindow_Closed);
-      this.Choice = LastChoice;
+      this.Choice = DanceImportChoice.Skip;     // closing the window without a choice skips the dance
       this.Dance = dance;
       this.MaxNameLength = maxNameLength;
 
@@ -57,7 +57,7 @@ namespace DanceWizard
 
     private void ImportDanceChoicesWindow_ContentRendered(object sender, System.EventArgs e)
       {
-      switch (this.Choice)
+      switch (LastChoice)
         {
         case DanceImportChoice.Skip: this.SkipButton.Focus(); break;
         case DanceImportChoice.Replace: this.ReplaceButton.Focus(); break;
