@@ -786,7 +786,7 @@ namespace DanceWizard
 				{
 					PortableFilesRemaining -= Math.Min(PortableFilesRemaining, filesCopied);
 					PortableBytesRemaining -= Math.Min(PortableBytesRemaining, bytesCopied);
-					RemovalPercentDone = (int)(100 * (1 - (double)PortableBytesRemaining / PortableBytesToRemove));
+					RemovalPercentDone = (int)(100 * (1 - (double)PortableBytesRemaining / Math.Max(1, PortableBytesToRemove)));
 				}
 
 				if (CancelRequested) { IsCancelled = true; }
@@ -803,7 +803,7 @@ namespace DanceWizard
 
 					TotalBytesRemaining -= Math.Min(TotalBytesRemaining, bytesCopied);
 
-					DanceWizardPercentDone = (int)(100 * (1 - (double)DanceWizardBytesRemaining / DanceWizardBytesToCopy));
+					DanceWizardPercentDone = (int)(100 * (1 - (double)DanceWizardBytesRemaining / Math.Max(1, DanceWizardBytesToCopy)));
 
 					TimeSpan elapsed = DateTime.Now - CopyStartTime;
 					if ((elapsed.TotalSeconds >= 5) && (TotalBytesRemaining < TotalBytesToCopy))
@@ -827,7 +827,7 @@ namespace DanceWizard
 
 					TotalBytesRemaining -= Math.Min(TotalBytesRemaining, bytesCopied);
 
-					MyDancesPercentDone = (int)(100 * (1 - (double)MyDancesBytesRemaining / MyDancesBytesToCopy));
+					MyDancesPercentDone = (int)(100 * (1 - (double)MyDancesBytesRemaining / Math.Max(1, MyDancesBytesToCopy)));
 
 					TimeSpan elapsed = DateTime.Now - CopyStartTime;
 					if ((elapsed.TotalSeconds >= 5) && (TotalBytesRemaining < TotalBytesToCopy))
