@@ -542,6 +542,8 @@ namespace DanceWizard
                 {
                     Timer.Stop();
                     DancePlayer.Stop(TimeSpan.Zero);
+                    __DancePlayerState = PlayingState.Stopped;
+                    Notify("DancePlayerState");
                 }
                 if (Dance != null)
                 {
@@ -671,8 +673,10 @@ namespace DanceWizard
             }
             public void LoadDancePlayer()
             {
-                // Before doing anything, stop any playing music and reset state
+                // Before doing anything, stop any playing music and reset state, and release the previous player
                 DancePlayerState = PlayingState.Stopped;
+                DancePlayer?.Dispose();
+                DancePlayer = null;
 
                 VoiceCuesDelayInMilliseconds = Dance.VoiceCuesDelayInMilliseconds;
 
