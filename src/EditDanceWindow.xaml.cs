@@ -820,7 +820,7 @@ namespace DanceWizard
                 suggestedFileName = baseName + " (Standardized).pdf";
                 if (Dance.StandardizedCueSheetFileName.Length == 0)
                 {
-                    if (suggestedFileName.Length <= DanceDatabase.Configuration.MaxLength_Dance_CueSheetFileName)
+                    if (suggestedFileName.Length <= DanceDatabase.Configuration.MaxLength_Dance_StandardizedCueSheet)
                     {
                         if (File.Exists(Path.Combine(Dance.CueSheetDirectoryPath, suggestedFileName)))
                         {
