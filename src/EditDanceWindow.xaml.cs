@@ -1518,13 +1518,6 @@ namespace DanceWizard
 
                 if (Dance.Id != Dance.ImportDanceId)
                 {
-                    // If dance has been fixed, update database
-                    if (!Dance.NeedsFixing && OriginalDance.NeedsFixing)
-                    {
-                        // Remove the original dance from the FixesNeeded table
-                        DanceDatabase.RemoveFixesNeededRecords(Dance, false);
-                    }
-
                     // Ask about making new categories
 
                     List<Category> newCategories = new List<Category>(Dance.CategoryList.Count);
@@ -1558,6 +1551,13 @@ namespace DanceWizard
                             default:  // No or Cancel
                                 return false;  // Cancel!
                         }
+                    }
+
+                    // If dance has been fixed, update database
+                    if (!Dance.NeedsFixing && OriginalDance.NeedsFixing)
+                    {
+                        // Remove the original dance from the FixesNeeded table
+                        DanceDatabase.RemoveFixesNeededRecords(Dance, false);
                     }
 
                     // Update the name of the last category for a potential subsequently new Dance
