@@ -84,7 +84,7 @@ namespace DanceWizard
       set
       {
         __ReportSubtitle = value;
-        Notify("Subtitle");
+        Notify("ReportSubtitle");
         this.UpdatePrintLayout();
       }
     }
@@ -94,7 +94,7 @@ namespace DanceWizard
       set
       {
         __Venue = value;
-        Notify("Venue");
+        Notify("ReportVenue");
         this.UpdatePrintLayout();
       }
     }
@@ -104,7 +104,7 @@ namespace DanceWizard
       set
       {
         __Date = value;
-        Notify("Date");
+        Notify("ReportDate");
         this.UpdatePrintLayout();
       }
     }
