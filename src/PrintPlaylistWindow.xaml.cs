@@ -1340,7 +1340,7 @@ namespace DanceWizard
         {
           file.WriteLine("<!DOCTYPE HTML>");
           file.WriteLine("<html lang=\"en\">");
-          file.WriteLine("<meta charset=\"UTF - 8\">");
+          file.WriteLine("<meta charset=\"UTF-8\">");
           file.WriteLine("<body>");
           file.WriteLine("<table cellspacing=10>");
           file.WriteLine("<tbody>");
