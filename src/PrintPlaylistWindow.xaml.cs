@@ -1498,14 +1498,15 @@ namespace DanceWizard
                 {
                   dance += PrintPlaylistWindow.DanceDemoText;
                 }
-                playlistEntry = "\"" + dance + "\",\"" + d.Dance.Rhythm + "\",\"" + d.Dance.Phase + "\",\"" + d.Dance.Choreographer;
+                // A quote within a field is written twice
+                playlistEntry = "\"" + dance.Replace("\"", "\"\"") + "\",\"" + d.Dance.Rhythm.Replace("\"", "\"\"") + "\",\"" + d.Dance.Phase + "\",\"" + d.Dance.Choreographer.Replace("\"", "\"\"");
                 if (this.IncludePlusFigures)
                 {
-                  playlistEntry += "\",\"" + d.Dance.PlusFigures;
+                  playlistEntry += "\",\"" + d.Dance.PlusFigures.Replace("\"", "\"\"");
                 }
                 if (this.IncludeNotableFigures)
                 {
-                  playlistEntry += "\",\"" + d.Dance.NotableFigures;
+                  playlistEntry += "\",\"" + d.Dance.NotableFigures.Replace("\"", "\"\"");
                 }
                 playlistEntry += "\"";
 
