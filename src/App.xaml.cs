@@ -162,7 +162,7 @@ namespace DanceWizard
             AppContext = new AppContext();
             AppContext.Initialize();
 
-            bool allowMultipleInstances = (bool) Registry.GetValue(@"HKEY_CURRENT_USER\Software\DanceWizard Software\DanceWizard\Settings\Debug", "AllowMultipleInstances", false);
+            bool allowMultipleInstances = Registry.GetValue("Debug", "AllowMultipleInstances", false);
 
             if (Utility.DanceWizardIsRunning() == true)
             {
