@@ -167,14 +167,7 @@ namespace DanceWizard
 
                         case AudioProcessingStyle.MixStereoChannels:
                         default:
-                            if ((sampleBuffer[k] >= 1.0) && (sampleBuffer[k + 1] >= 1.0))
-                            {
-                                buffer[offset + i] = (sampleBuffer[k] + sampleBuffer[k + 1]) / 2;
-                            }
-                            else
-                            {
-                                buffer[offset + i] = sampleBuffer[k] + sampleBuffer[k + 1];
-                            }
+                            buffer[offset + i] = (sampleBuffer[k] + sampleBuffer[k + 1]) / 2;
                             break;
                     }
                 }

@@ -141,7 +141,7 @@ namespace DanceWizard.Tests
                     {
                         float expected = style == AudioProcessingStyle.ExtractLeftChannel ? Left(i)
                                        : style == AudioProcessingStyle.ExtractRightChannel ? Right(i)
-                                       : Left(i) + Right(i);                  // the mix adds the channels
+                                       : (Left(i) + Right(i)) / 2;            // the mix averages the channels
                         Assert.Equal(expected, samples[i]);
                     }
                 }
