@@ -68,8 +68,8 @@ namespace DanceWizard
             this.LeftChannelDelaySampleCount = 0;
             this.RightChannelDelaySampleCount = 0;
 
-            this.RightChannelDelay = rightChannelDelay;
             this.__RightChannelDelay = new TimeSpan();
+            this.RightChannelDelay = rightChannelDelay;
 
             this.RecalculatePositionsAndDelays();
         }
