@@ -287,10 +287,10 @@ namespace DanceWizard
                         countRight += remaining;
                     }
                 }
-            }
 
-            sampleCount = 2 * Math.Max(countLeft, countRight);
-            this.__Position += sampleCount * 4;
+                sampleCount = 2 * Math.Max(countLeft, countRight);
+                this.__Position += sampleCount * 4;
+            }
 
             return sampleCount;
         }
