@@ -86,12 +86,12 @@ namespace DanceWizard
                 return;
 
             //Create new key
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
-
+            using (RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName))
             //Open the sourceKey we are copying from
-            RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
-
-            CopyKey(sourceKey, destinationKey);
+            using (RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy))
+            {
+                CopyKey(sourceKey, destinationKey);
+            }
         }
 
         private static void CopyKey(RegistryKey sourceKey, RegistryKey destinationKey)
@@ -112,9 +112,11 @@ namespace DanceWizard
             //Call myself 
             foreach (string sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-                CopyKey(sourceSubKey, destSubKey);
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+                using (RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+                {
+                    CopyKey(sourceSubKey, destSubKey);
+                }
             }
         }
 
