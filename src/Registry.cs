@@ -429,6 +429,9 @@ namespace DanceWizard
 
         public static void RemoveValue(string basePath, string application, string section, string keyPath, string name)
         {
+            if (IsDisabled)
+                return;
+
             try
             {
                 string path = basePath;
