@@ -55,7 +55,7 @@ namespace DanceWizard
             this.CurrentLeft = this.Settings.GetValue(this.WindowName, "Left", defaultLeft);
             try
             {
-                this.CurrentWindowState = (WindowState)Enum.Parse(typeof(WindowState), this.Settings.GetValue(this.WindowName, "WindowState", "Normal"), true);
+                this.CurrentWindowState = (WindowState)Enum.Parse(typeof(WindowState), this.Settings.GetValue(this.WindowName, "WindowState", defaultWindowState.ToString()), true);
             }
             catch
             {
