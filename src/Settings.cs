@@ -412,7 +412,7 @@ namespace DanceWizard
                 try
                 {
                     object value = Enum.Parse(type, trimmed, true);
-                    if (Enum.IsDefined(type, value))
+                    if (Enum.IsDefined(type, value) || type.IsDefined(typeof(FlagsAttribute), false))
                     {
                         return (T)value;
                     }
