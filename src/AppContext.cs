@@ -386,6 +386,7 @@ namespace DanceWizard
             // Unasked: only where database writes are allowed without a prompt
             if (!DanceDatabase.Configuration.DanceHasField_MusicDuration || !AppSettings.AllowDatabaseWrites)
             {
+                MusicDurationScanState = BackgroundDurationScanState.Completed;
                 return;
             }
 
