@@ -33,7 +33,7 @@ namespace DanceWizard
           }
           foreach (Category category in App.AppContext.CategoryList)
           {
-            if (category.Name.ToLower().StartsWith(text.Trim().ToLower()))
+            if (category.Name.ToLower() == text.Trim().ToLower())
             {
               return category as Object;
             }
