@@ -79,6 +79,11 @@ namespace DanceWizard
                     this.AppContext.ClearAllDatabaseData();
                     ReadDanceDatabase();
                 }
+                else
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                    return false;
+                }
             }
             catch (OleDbException ex)
             {
