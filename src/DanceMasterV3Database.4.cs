@@ -175,7 +175,7 @@ namespace DanceWizard
                         //A setting of 0 is understood to be the other channel at half volume. In DW, this is represented as both volumes
                         //of 50.
                         //A setting of -5 is understood to be the same as 0 - with the other channel at half volume.
-                        balance = (dance.MusicVolume - dance.VoiceCuesVolume) / 10;
+                        balance = (dance.MusicVolume - dance.VoiceCuesVolume) / 20;
 
                         break;
                     }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using DanceWizard;
 using Xunit;
@@ -65,6 +66,18 @@ namespace DanceWizard.Tests
             // WPF's sort compares the column's values with Comparer.Default
             Array.Sort(differences.Select(d => d.Value1).ToArray(), Comparer.Default);
             Array.Sort(differences.Select(d => d.Value2).ToArray(), Comparer.Default);
+        }
+
+        [Fact]
+        public void DanceMasterBalance_OfVoiceCuesInAChannelRunsFromMinusFiveToFive()
+        {
+            Dance dance = NewDance("Moon River");
+            dance.VoiceCuesLocation = VoiceCuesLocation.InLeftChannel;
+            dance.MusicVolume = 100;
+            dance.VoiceCuesVolume = 0;
+            object[] values = { dance, 0, 0, 0 };
+            typeof(DanceMasterV3Database).GetMethod("ComputeDMVolumeValues", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new DanceMasterV3Database(), values);
+            Assert.Equal(5, values[3]);
         }
 
     }
