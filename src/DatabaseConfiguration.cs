@@ -137,6 +137,7 @@ public class DatabaseConfiguration : INotifyPropertyChanged {
 
             NotifyChange(nameof(DatabaseFeaturesSummary));
             NotifyChange(nameof(DatabaseFieldSizesSummary));
+            NotifyChange(nameof(DatabaseAllowZeroLengthSummary));
         }
     }
 
@@ -1475,6 +1476,7 @@ public class DatabaseConfiguration : INotifyPropertyChanged {
         if (PropertyChanged != null) {
             PropertyChanged(this, new PropertyChangedEventArgs("DatabaseFeaturesSummary"));
             PropertyChanged(this, new PropertyChangedEventArgs("DatabaseFieldSizesSummary"));
+            PropertyChanged(this, new PropertyChangedEventArgs("DatabaseAllowZeroLengthSummary"));
         }
     }
 
@@ -1592,6 +1594,7 @@ public class DatabaseConfiguration : INotifyPropertyChanged {
         if (PropertyChanged != null) {
             PropertyChanged(this, new PropertyChangedEventArgs("DatabaseFeaturesSummary"));
             PropertyChanged(this, new PropertyChangedEventArgs("DatabaseFieldSizesSummary"));
+            PropertyChanged(this, new PropertyChangedEventArgs("DatabaseAllowZeroLengthSummary"));
         }
     }
 
@@ -1758,6 +1761,12 @@ public class DatabaseConfiguration : INotifyPropertyChanged {
             if (AllowZeroLength_Dance_BookmarkName)
                 fieldsPresent++;
             fieldCount++;
+            if (AllowZeroLength_Rhythm_Name)
+                fieldsPresent++;
+            fieldCount++;
+            if (AllowZeroLength_Rhythm_Abbreviation)
+                fieldsPresent++;
+            fieldCount++;
             if (AllowZeroLength_Rhythm_BeatsPerMinute)
                 fieldsPresent++;
             fieldCount++;
@@ -1786,6 +1795,9 @@ public class DatabaseConfiguration : INotifyPropertyChanged {
                 fieldsPresent++;
             fieldCount++;
             if (AllowZeroLength_Venue_ContactEmail)
+                fieldsPresent++;
+            fieldCount++;
+            if (AllowZeroLength_Category_Name)
                 fieldsPresent++;
             fieldCount++;
             if (AllowZeroLength_BugReports_Guid)

@@ -80,5 +80,14 @@ namespace DanceWizard.Tests
             Assert.Equal(5, values[3]);
         }
 
+        [Fact]
+        public void AllowZeroLengthSummary_CountsTheRhythmAndCategoryNames()
+        {
+            DatabaseConfiguration configuration = new DatabaseConfiguration();
+            configuration.Reset();
+            configuration.AllowZeroLength_Category_Name = false;
+            Assert.Equal(DatabaseAllowZeroLengthSummary.SomeFieldsNeedFixing, configuration.DatabaseAllowZeroLengthSummary);
+        }
+
     }
 }
