@@ -29,7 +29,8 @@ namespace DanceWizard
         {
             if (other != null)
             {
-                return this.ToString().CompareTo(other.ToString());
+                int result = this.Minimum.CompareTo(other.Minimum);
+                return result != 0 ? result : this.Maximum.CompareTo(other.Maximum);
             }
             return 1;
         }

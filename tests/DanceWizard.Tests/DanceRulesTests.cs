@@ -84,6 +84,13 @@ namespace DanceWizard.Tests
             Assert.False(new Range<int>(12, 10).IsInsideRange(units));
             Assert.False(units.ContainsRange(new Range<int>(8, 12)));
         }
+
+        [Fact]
+        public void Ranges_SortByTheirValues()
+        {
+            Assert.True(new Range<int>(9, 16).CompareTo(new Range<int>(10, 12)) < 0);
+            Assert.True(new BeatsPerMinuteRange(96, 96).CompareTo((object)new BeatsPerMinuteRange(120, 120)) < 0);
+        }
     }
 
     // The standard rhythms that a new database gets and that the start-up scans fix rhythms with
