@@ -761,10 +761,12 @@ namespace DanceWizard
                 cmd.Parameters.Add("@ID", OleDbType.VarWChar).Value = dance.Id;
                 try
                 {
-                    var reader = cmd.ExecuteReader(CommandBehavior.SingleRow);
-                    if (reader.Read())
+                    using (var reader = cmd.ExecuteReader(CommandBehavior.SingleRow))
                     {
-                        dance.DateAdded = (DateTime)reader["DateAdded"];
+                        if (reader.Read())
+                        {
+                            dance.DateAdded = (DateTime)reader["DateAdded"];
+                        }
                     }
                 }
                 catch
