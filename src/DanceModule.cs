@@ -145,6 +145,7 @@ namespace DanceWizard
     public Boolean PackageDances(StringBuilderWrapper progressReporter, Boolean exportVideoFiles)
     {
       Boolean proceed = true;
+      Boolean moduleCreated = false;
 
       try
       {
@@ -153,6 +154,7 @@ namespace DanceWizard
 
         using (ZipArchive archive = ZipFile.Open(this.ModuleFileName, ZipArchiveMode.Create))
         {
+          moduleCreated = true;
           var stagePrefix = "Stage";
           var stageNumber = 1;
 
@@ -163,7 +165,7 @@ namespace DanceWizard
             var stageFileName = stagePrefix + stageNumber++ + ".dm1";
             progressReporter.AppendLine("Staging " + dance.DisplayName);
 
-            Log.Debug("DanceModule: Packaging {@Dance} into module {File} stage {File}", dance, this.ModuleFileName, stageFileName);
+            Log.Debug("DanceModule: Packaging {@Dance} into module {File} stage {StageFile}", dance, this.ModuleFileName, stageFileName);
             proceed = dance.StageContents(progressReporter, stageFileName, exportVideoFiles);
 
             if (proceed)
@@ -189,9 +191,10 @@ namespace DanceWizard
 
       if (!proceed)
       {
-        // Remove the failed export archive file
-        try { File.Delete(this.ModuleFileName); }
-        catch (Exception ex) { Log.Error("DanceModule: Remove failed export module {File} Exception: {@Exception}", this.ModuleFileName, ex); }
+        // Remove the failed export archive file, if this export created it
+        if (moduleCreated)
+          try { File.Delete(this.ModuleFileName); }
+          catch (Exception ex) { Log.Error("DanceModule: Remove failed export module {File} Exception: {@Exception}", this.ModuleFileName, ex); }
 
         // Remove the temporary export directory tree
         try { Directory.Delete(this.ModuleProcessingPath, true); }
