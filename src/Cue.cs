@@ -88,6 +88,7 @@ namespace DanceWizard
       Text                   = cue.Text;
       TimeStamp              = cue.TimeStamp;
       CueState               = cue.CueState;
+      TextColorList          = new List<TextColor>(cue.TextColorList);
     }
 
     public Cue(CustomRichTextBox richTextBox, int startOffset) : this()
