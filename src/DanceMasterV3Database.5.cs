@@ -427,7 +427,7 @@ namespace DanceWizard {
                 }
 
 
-                FixNeeded fixNeeded = new FixNeeded(DateTime.Now, timestamp);
+                FixNeeded fixNeeded = new FixNeeded(dateAdded, timestamp);
 
                 string fieldList = "[DanceId], [DateAdded], [Timestamp]";
                 string valueList = "?, ?, ?";
@@ -436,7 +436,7 @@ namespace DanceWizard {
                 OleDbCommand cmd = new OleDbCommand(cmdString, DatabaseConnection);
                 cmd.Parameters.Add("@DanceId", OleDbType.Numeric).Value = dance.Id;
                 cmd.Parameters.Add("@DateAdded", OleDbType.Date).Value = dateAdded;
-                cmd.Parameters.Add("@Timestamp", OleDbType.Numeric).Value = timestamp.TotalMilliseconds;
+                cmd.Parameters.Add("@Timestamp", OleDbType.Numeric).Value = (int)timestamp.TotalMilliseconds;
 
                 try {
                     cmd.ExecuteNonQuery();
