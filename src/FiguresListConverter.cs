@@ -34,7 +34,10 @@ namespace DanceWizard
         String[] words = text.Split(',');
         foreach (String word in words)
         {
-          figures.Add(word.Trim());
+          if (word.Trim() != "")
+          {
+            figures.Add(word.Trim());
+          }
         }
       }
       else
