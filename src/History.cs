@@ -89,8 +89,8 @@ namespace DanceWizard
             List<LogEventProperty> properties = new List<LogEventProperty>(50);
 
             properties.Add(new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(hpv.Id)));
-            properties.Add(new LogEventProperty("Dance", propertyValueFactory.CreatePropertyValue(hpv.Dance.DisplayName)));
-            properties.Add(new LogEventProperty("Venue", propertyValueFactory.CreatePropertyValue(hpv.Venue.Name)));
+            properties.Add(new LogEventProperty("Dance", propertyValueFactory.CreatePropertyValue(hpv.Dance?.DisplayName)));
+            properties.Add(new LogEventProperty("Venue", propertyValueFactory.CreatePropertyValue(hpv.Venue?.Name)));
             properties.Add(new LogEventProperty("Date", propertyValueFactory.CreatePropertyValue(hpv.Date)));
             properties.Add(new LogEventProperty("Floor", propertyValueFactory.CreatePropertyValue(hpv.Floor)));
             properties.Add(new LogEventProperty("WasTaught", propertyValueFactory.CreatePropertyValue(hpv.WasTaught)));
