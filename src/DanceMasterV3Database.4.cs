@@ -590,7 +590,7 @@ namespace DanceWizard
             else if (keyByAbbreviation)
                 cmd.Parameters.Add("@Abbreviation", OleDbType.VarWChar).Value = rhythm.Abbreviation;
             else
-                cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = rhythm.Name;
+                cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = rhythm.Name.Substring(0, Math.Min(rhythm.Name.Length, Configuration.MaxLength_Rhythm_Name));
 
             try
             {
@@ -650,7 +650,7 @@ namespace DanceWizard
             if (Configuration.RhythmHasField_ID)
                 cmd.Parameters.Add("@ID", OleDbType.VarWChar).Value = rhythm.Id;
             else
-                cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = rhythm.Name;
+                cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = rhythm.Name.Substring(0, Math.Min(rhythm.Name.Length, Configuration.MaxLength_Rhythm_Name));
 
             try
             {
