@@ -39,6 +39,9 @@ namespace DanceWizard
             if (SelectedVenue != AppContext.AllVenues)
                 return true;
 
+            if (!AllVenuesSelected)
+                return true;
+
             DateTime today = DateTime.Today;
 
             if (SelectedSinceDate != today.AddDays(-AppContext.HistoryDateRangeInDays))
