@@ -154,7 +154,7 @@ namespace DanceWizard
                 }
             }
 
-            OleDbCommand command = new OleDbCommand("alter table [" + tableName + "] add column [" + columnName + "] " + columnConfiguration, DatabaseConnection);
+            using OleDbCommand command = new OleDbCommand("alter table [" + tableName + "] add column [" + columnName + "] " + columnConfiguration, DatabaseConnection);
             try
             {
                 command.ExecuteNonQuery();
@@ -181,7 +181,7 @@ namespace DanceWizard
                 }
             }
 
-            OleDbCommand command = new OleDbCommand("alter table [" + tableName + "] alter column [" + columnName + "] " + columnConfiguration, DatabaseConnection);
+            using OleDbCommand command = new OleDbCommand("alter table [" + tableName + "] alter column [" + columnName + "] " + columnConfiguration, DatabaseConnection);
             try
             {
                 command.ExecuteNonQuery();
@@ -225,7 +225,7 @@ namespace DanceWizard
             try
             {
                 string sql = "create table [" + tableName + "](" + columnList + ")";
-                OleDbCommand command = new OleDbCommand(sql, DatabaseConnection);
+                using OleDbCommand command = new OleDbCommand(sql, DatabaseConnection);
                 command.ExecuteNonQuery();
             }
             catch (Exception ex)
@@ -259,7 +259,7 @@ namespace DanceWizard
         private void AddIndexToTable(string tableName, string columnName, bool isUnique)
         {
             string sql = "create " + (isUnique ? "unique " : "") + "index [" + columnName + "] on [" + tableName + "] ([" + columnName + "])";
-            OleDbCommand command = new OleDbCommand(sql, DatabaseConnection);
+            using OleDbCommand command = new OleDbCommand(sql, DatabaseConnection);
             command.ExecuteNonQuery();
         }
 
