@@ -175,7 +175,7 @@ namespace DanceWizard.Controls
             this.ListColumnLayout = columnLayout;
             this.ListColumnCollection = columnCollection;
             this.ListSourceCollection = collection;
-            this.ListSaveColumnLayout = false;
+            this.ListSaveColumnLayout = saveColumnLayout;
             
             this.ListVisibility = Visibility.Visible;
         }
@@ -361,6 +361,10 @@ namespace DanceWizard.Controls
         {
             Button button = (source as Button);
             this.Choice = (CustomDialogChoice)button.Tag;
+            if (this.ListSaveColumnLayout)
+            {
+                this.PART_ListView.SaveColumnLayout();
+            }
             this.Close();
         }
 
