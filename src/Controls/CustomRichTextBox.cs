@@ -96,6 +96,11 @@ namespace DanceWizard.Controls
                 }
                 else if (this.SelectedText.Length > 1)
                 {
+                    if (font != null && count > 0)    // Resize the characters accumulated before the CR/LF
+                    {
+                        this.Select(start, count);
+                        this.SelectionFont = new Font(font.FontFamily, font.Size * (float)(1+percentage), font.Style);
+                    }
                     font = null;
                     i++;
                 }
