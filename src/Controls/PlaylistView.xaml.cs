@@ -74,7 +74,7 @@ namespace DanceWizard.Controls
         }
 
 		public static readonly DependencyProperty CaptionProperty =
-			DependencyProperty.Register ("Caption", typeof (string), typeof (PlaylistView), new UIPropertyMetadata (null));
+			DependencyProperty.Register ("Caption", typeof (string), typeof (PlaylistView), new UIPropertyMetadata (null, (d, e) => ((PlaylistView)d).Notify("DisplayCaption")));
 
 
 		[Description ("Playlist")]
@@ -115,6 +115,7 @@ namespace DanceWizard.Controls
 					play.AddPlaylistPropertyChangedEvent(play.SourcePlaylist);
 					play.Notify ("SourcePlaylist");
 					play.Notify("SourcePlaylistInfo");
+					play.Notify("DisplayCaption");
 				}
 			}
 		}
@@ -654,9 +655,10 @@ namespace DanceWizard.Controls
             {
                 // Remember last load/save to support discard changes
                 RememberStablePlaylist();
+                return true;
             }
 
-            return true;
+            return false;
 		}
 
         private void RememberStablePlaylist()
@@ -723,7 +725,7 @@ namespace DanceWizard.Controls
 							{
 								return true;
 							}
-							break;   // Ask again because the save was cancelled.
+							break;   // Ask again because the save was cancelled or failed.
 
 						case CustomDialogChoice.DontSave:
 							return true;
@@ -1022,7 +1024,7 @@ namespace DanceWizard.Controls
                         Source = dancesToEdit
                     };
                     ListCollectionView editDanceView = editDanceViewSource.View as ListCollectionView;
-                    editDanceView.MoveCurrentTo(dancesToEdit);
+                    editDanceView.MoveCurrentTo(dancesToEdit[0]);
 
                     App.ActivateExportDancesWindow(editDanceView);
                 }
