@@ -33,7 +33,7 @@ namespace DanceWizard
 
     public void AppendLine(String text)
     {
-      if (Thread.CurrentThread == Dispatcher.CurrentDispatcher.Thread)
+      if (Application.Current.Dispatcher.CheckAccess())
       {
         lock (this.Lock)
         {
@@ -86,7 +86,12 @@ namespace DanceWizard
 
     public void Clear()
     {
-      this.__Builder.Clear();
+      lock (this.Lock)
+      {
+        this.__Builder.Clear();
+
+        Notify("Text");
+      }
     }
     #endregion
   }
