@@ -122,7 +122,8 @@ namespace DanceWizard.Controls
             {
                 case "IsUnchangeable":
                     {
-                        SetIsUnchangeable();
+                        if (this.IsInitialized)     // else OnInitialized applies it, after the markup's Padding
+                            SetIsUnchangeable();
                         break;
                     }
             }
@@ -130,6 +131,7 @@ namespace DanceWizard.Controls
 
         protected override void OnInitialized(EventArgs e)
         {
+            this.OriginalPadding = this.Padding;
             SetIsUnchangeable();
             SetMaxLength();
 
