@@ -19,7 +19,7 @@ namespace DanceWizard
 
         public static string EncodeText(string text)
         {
-            return text.Replace("\\", "\\\\");
+            return text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
         }
     }
 }

@@ -59,6 +59,17 @@ namespace DanceWizard.Support
             }
         }
 
+        // Clearing raises a Reset without the old items, so they are released here
+        protected override void ClearItems()
+        {
+            foreach (INotifyPropertyChanged item in this)
+            {
+                if (item != null)
+                    item.PropertyChanged -= item_PropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         private void item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             QueueCollectionChangedEvent(sender);
@@ -84,18 +95,20 @@ namespace DanceWizard.Support
             {
                 lock (NotifyQueueLock)
                 {
-                    if (NotifyObjectList.Count > NotificationMaxIndividualObjects)
+                    // Changes made by the listeners are queued in a new list
+                    List<Object> notifyObjectList = NotifyObjectList;
+                    NotifyObjectList = new List<Object>();
+                    if (notifyObjectList.Count > NotificationMaxIndividualObjects)
                     {
                         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     }
                     else
                     {
-                        foreach (var item in NotifyObjectList)
+                        foreach (var item in notifyObjectList)
                         {
                             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, item));
                         }
                     }
-                    NotifyObjectList.Clear();
                 }
             });
         }
