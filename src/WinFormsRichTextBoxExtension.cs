@@ -56,12 +56,12 @@ namespace DanceWizard
                 margins.Columns.Right < 0) return;
 
             var richTextRectangle = new RECT();
-            var richTextBoxRectangle = new Rectangle(richTextBox.Left, richTextBox.Top, richTextBox.Width, richTextBox.Height);
-            var graphics = richTextBox.CreateGraphics();
+            var richTextBoxRectangle = richTextBox.ClientRectangle;
+            using var graphics = richTextBox.CreateGraphics();
 
             SendMessageRefRect(richTextBox.Handle, EmGetRect, 0, ref richTextRectangle);
 
-            var borderPen = new Pen(SystemColors.ControlDark);
+            using var borderPen = new Pen(SystemColors.ControlDark);
 
             if (margins.Left > 0)
             {
