@@ -64,6 +64,11 @@ namespace DanceWizard
                 group.Children.Add(translateTransform);
                 child.RenderTransform = group;
                 child.RenderTransformOrigin = new Point(0.0, 0.0);
+                MouseWheel -= child_MouseWheel;                 // once, however often the child changes
+                MouseLeftButtonDown -= child_MouseLeftButtonDown;
+                MouseLeftButtonUp -= child_MouseLeftButtonUp;
+                MouseMove -= child_MouseMove;
+                PreviewMouseRightButtonDown -= child_PreviewMouseRightButtonDown;
                 MouseWheel += child_MouseWheel;
                 MouseLeftButtonDown += child_MouseLeftButtonDown;
                 MouseLeftButtonUp += child_MouseLeftButtonUp;

@@ -376,7 +376,8 @@ namespace DanceWizard.Controls
 
 			if (focus)
 			{
-				selectionPopupListView.SelectedIndex = 0;
+				if (selectionPopupListView.SelectedIndex < 0)
+					selectionPopupListView.SelectedIndex = 0;
 				selectionPopupListView.Focus();
 			}
 		}

@@ -42,7 +42,7 @@ namespace DanceWizard.Controls
             if (File.Exists(fileName))
             {
                 RibbonMenuItem  nmi = new RibbonMenuItem();
-                if (menuItem.Items.Count == 0)
+                if (String.Equals(fileName, AppContext.DatabaseFileName, StringComparison.OrdinalIgnoreCase))
                     nmi.Header = Utility.FileNameForDisplay(fileName) + " (Current database)";
                 else
                     nmi.Header = Utility.FileNameForDisplay(fileName);
