@@ -307,7 +307,7 @@ namespace DanceWizard
             }
 
             // Volumes as Dance Master keeps them: 0 is full volume, each step 4% less;
-            // voice cues in a channel of the music file have a balance of (music - voice cues volume) / 10
+            // voice cues in a channel of the music file have a balance of (music - voice cues volume) / 20
             int location = Number("QState");
             VoiceCuesLocation = Enum.IsDefined(typeof(VoiceCuesLocation), location) ? (VoiceCuesLocation)location : VoiceCuesLocation.NotRecorded;
             MusicVolume = Math.Clamp(100 - 4 * Number("Volume"), 0, 100);
@@ -315,7 +315,7 @@ namespace DanceWizard
             {
                 case VoiceCuesLocation.InLeftChannel:
                 case VoiceCuesLocation.InRightChannel:
-                    VoiceCuesVolume = Math.Clamp(MusicVolume - 10 * Number("Balance"), 0, 100);
+                    VoiceCuesVolume = Math.Clamp(MusicVolume - 20 * Number("Balance"), 0, 100);
                     break;
                 case VoiceCuesLocation.InSeparateFile:
                     VoiceCuesVolume = Math.Clamp(100 - 4 * Number("QVolume"), 0, 100);
@@ -362,7 +362,7 @@ namespace DanceWizard
             {
                 case VoiceCuesLocation.InLeftChannel:
                 case VoiceCuesLocation.InRightChannel:
-                    balance = (MusicVolume - VoiceCuesVolume) / 10;
+                    balance = (MusicVolume - VoiceCuesVolume) / 20;
                     break;
                 case VoiceCuesLocation.InSeparateFile:
                     qVolume = (100 - VoiceCuesVolume) / 4;
