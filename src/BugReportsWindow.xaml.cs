@@ -142,6 +142,7 @@ namespace DanceWizard
                     "Remove the following bug report" + (bugReports.Count > 1 ? "s?" : "?"));
                 dlg.SetDisplayListInfo(RemoveBugReportColumnLayout, CreateBugReportColumnCollection(), bugReports, true);
                 dlg.ShowDialog();
+                RemoveBugReportColumnLayout = dlg.ListColumnLayout;
                 Log.Information("BugReportsWindow: Remove {Count} bug reports Choice: {Choice}", bugReports.Count, dlg.Choice);
 
                 if (dlg.Choice == CustomDialogChoice.Yes)

@@ -454,6 +454,7 @@ namespace DanceWizard
                     question.ListDefaultColumnSort.Add(new CustomListViewSortDescription("Dance Name", ListSortDirection.Ascending));
                     question.ListDefaultColumnSort.Add(new CustomListViewSortDescription("Phase", ListSortDirection.Ascending));
                     question.ShowDialog();
+                    UpdateDancesColumnLayout = question.ListColumnLayout;
                     Log.Information("EditRhythmWindow: ChangeInUseAbbreviation Rhythm: {@Rhythm} DanceCount: {Count} Choice: {Choice}",
                         OriginalRhythm, count, question.Choice);
 

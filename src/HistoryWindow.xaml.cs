@@ -248,6 +248,7 @@ namespace DanceWizard
                 var customMessageBox = new Controls.CustomDialogBox("Remove History Confirmation", CustomDialogButton.YesNo, message);
                 customMessageBox.SetDisplayListInfo(DeleteHistoryColumnLayout, AppContext.CreateHistoryColumnCollection(), deleteList, true);
                 customMessageBox.ShowDialog();
+                DeleteHistoryColumnLayout = customMessageBox.ListColumnLayout;
                 Log.Information("HistoryWindow: RemoveHistoryRecords Records: {@HistoryList} Choice: {Choice}", deleteList, customMessageBox.Choice);
                 switch (customMessageBox.Choice)
                 {

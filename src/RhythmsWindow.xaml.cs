@@ -217,6 +217,7 @@ namespace DanceWizard
                         dialog.ListDefaultColumnSort.Add(new CustomListViewSortDescription("Dance Name", ListSortDirection.Ascending));
                         dialog.ListDefaultColumnSort.Add(new CustomListViewSortDescription("Phase", ListSortDirection.Ascending));
                         dialog.ShowDialog();
+                        RhythmInUseDancesColumnLayout = dialog.ListColumnLayout;
                         Log.Information("RhythmsWindow: RemoveInUseRhythm refused Rhythm: {@Rhythm} DanceCount: {Count}", rhythm, danceList.Count);
                     }
                     else
@@ -234,6 +235,7 @@ namespace DanceWizard
                                         s);
                     dlg.SetDisplayListInfo(DeleteRhythmColumnLayout, AppContext.CreateRhythmColumnCollection(), unusedRhythms, true);
                     dlg.ShowDialog();
+                    DeleteRhythmColumnLayout = dlg.ListColumnLayout;
                     Log.Information("RhythmsWindow: RemoveRhythm Rhythms: {@RhythmList} Choice: {Choice}", unusedRhythms, dlg.Choice);
 
                     switch (dlg.Choice)

@@ -202,6 +202,7 @@ namespace DanceWizard
                                     s);
                 dlg.SetDisplayListInfo(DeleteVenueColumnLayout, AppContext.CreateVenueColumnCollection(), venues, true);
                 dlg.ShowDialog();
+                DeleteVenueColumnLayout = dlg.ListColumnLayout;
 
                 switch(dlg.Choice)
                 {
