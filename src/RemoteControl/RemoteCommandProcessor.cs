@@ -264,10 +264,10 @@ namespace DanceWizard.RemoteControl
 
     public void SwapBinding(RemoteButton button1, RemoteButton button2)
     {
-      RemoteCommandId temp = GetCommandBinding(button1);
-      RemoteCommandId temp2 = GetCommandBinding(button2);
-      BindCommand(button1, temp2);
-      BindCommand(button2, temp);
+      RemoteCommandId commandId1 = GetCommandBinding(button1);
+      RemoteCommandId commandId2 = GetCommandBinding(button2);
+      BindCommand(button1, commandId2);
+      BindCommand(button2, commandId1);
     }
 
     public RemoteCommandId GetCommandBinding(RemoteButton button)
