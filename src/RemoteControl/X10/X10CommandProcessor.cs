@@ -232,7 +232,7 @@ namespace DanceWizard.RemoteControl.X10
         case "ON":
           if (UnitCodeRange.ContainsValue(unitCode))
           {
-            CommandNotification((RemoteButton)(RemoteButton.A1 + index));
+            CommandNotification(RemoteButton.A1 + index);
             return true;
           }
 
@@ -241,7 +241,7 @@ namespace DanceWizard.RemoteControl.X10
         case "OFF":
           if (UnitCodeRange.ContainsValue(unitCode))
           {
-            CommandNotification((RemoteButton)(RemoteButton.B1 + index));
+            CommandNotification(RemoteButton.B1 + index);
             return true;
           }
 
