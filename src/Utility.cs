@@ -418,7 +418,7 @@ namespace DanceWizard
         /// reportProgress (if given) receives (0, bytes copied since the last call) and stops the copy by returning false;
         /// returns false when the copy was stopped (the partial destination file is removed). Copy failures throw. </summary>
         //=====================================================================
-        public static bool CopyFile(string source, string destination, CopyFileOptions options = 0, ReportCopyProgress<int, long> reportProgress = null)
+        public static bool CopyFile(string source, string destination, CopyFileOptions options = CopyFileOptions.None, ReportCopyProgress<int, long> reportProgress = null)
         {
             string destinationDirectory = Path.GetDirectoryName(destination);
             if (!string.IsNullOrEmpty(destinationDirectory))
