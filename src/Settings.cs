@@ -350,11 +350,11 @@ namespace DanceWizard
             }
             if (type == typeof(bool))
             {
-                bool flag;
+                bool boolean;
                 long number;
-                if (Boolean.TryParse(trimmed, out flag))
+                if (Boolean.TryParse(trimmed, out boolean))
                 {
-                    return (T)(object)flag;
+                    return (T)(object)boolean;
                 }
                 if (Int64.TryParse(trimmed, NumberStyles.Integer, invariant, out number))
                 {
