@@ -32,7 +32,7 @@ namespace DanceWizard
         private long RightChannelDelaySampleCount;
 
         public Range<long> PositionRange;
-        public (bool, bool) IsPaused;
+        public (bool isMusicPaused, bool isVoicePaused) IsPaused;
 
         public AudioStreamProcessor()
             : base()
@@ -225,7 +225,7 @@ namespace DanceWizard
                 if (this.LeftChannel != null)
                 {
                     int remaining = sampleCount / 2;
-                    if (!this.IsPaused.Item1)
+                    if (!this.IsPaused.isMusicPaused)
                     {
                         if (this.LeftChannelDelaySampleCount > 0)
                         {
@@ -257,7 +257,7 @@ namespace DanceWizard
                 if (this.RightChannel != null)
                 {
                     int remaining = sampleCount / 2;
-                    if (!this.IsPaused.Item2)
+                    if (!this.IsPaused.isVoicePaused)
                     {
                         int countRead;
 
