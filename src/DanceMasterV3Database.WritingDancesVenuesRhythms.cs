@@ -225,7 +225,7 @@ namespace DanceWizard
             {
                 Log.Error("Database:RemoveDance: Dance: {@Dance} Exception: {@Exception}", dance, oledbException);
                 CustomDialogBox.ShowDialog("Remove Dance Database Failure", CustomDialogButton.OK,
-                    (String)("Removal of dance\n" + dance.DisplayName + "\nfrom your database failed."), 
+                    "Removal of dance\n" + dance.DisplayName + "\nfrom your database failed.", 
                     oledbException.Message);
                 return false;
             }
@@ -268,7 +268,7 @@ namespace DanceWizard
                 {
                     Log.Error("Database: UpdateDanceMusicDuration: Dance: {@Dance} Exception: {@Exception}", dance, oledbException);
                     CustomDialogBox.ShowDialog("Update Dance Database Failure", CustomDialogButton.OK,
-                        (String)("Update to dance\n" + dance.DisplayName + "\nin your database failed."), 
+                        "Update to dance\n" + dance.DisplayName + "\nin your database failed.", 
                         oledbException.Message);
                     return false;
                 }
@@ -323,7 +323,7 @@ namespace DanceWizard
             {
                 Log.Error("Database:AddVenue: Venue: {@Venue} Exception: {@Exception}", venue, oledbException);
                 CustomDialogBox.ShowDialog("Add Venue Database Failure", CustomDialogButton.OK,
-                    (String)("Addition of venue\n" + venue.Name + "\nto your database failed."),
+                    "Addition of venue\n" + venue.Name + "\nto your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -339,7 +339,7 @@ namespace DanceWizard
             {
                 Log.Error("Database:AddVenue: Venue: {@Venue} Exception: {@Exception}", venue, oledbException);
                 CustomDialogBox.ShowDialog("Add Venue Database Failure", CustomDialogButton.OK,
-                    (String)("Addition of venue\n" + venue.Name + "\nto your database failed."),
+                    "Addition of venue\n" + venue.Name + "\nto your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -389,7 +389,7 @@ namespace DanceWizard
             {
                 Log.Error("Database:UpdateVenue: Venue: {@Venue} Exception: {@Exception}", venue, oledbException);
                 CustomDialogBox.ShowDialog("Update Venue Database Failure", CustomDialogButton.OK,
-                    (String)("Update to venue\n" + venue.Name + "\nin your database failed."),
+                    "Update to venue\n" + venue.Name + "\nin your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -443,7 +443,7 @@ namespace DanceWizard
             {
                 Log.Error("Database:RemoveVenue: Venue: {@Venue} Exception: {@Exception}", venue, oledbException);
                 CustomDialogBox.ShowDialog("Remove Venue Database Failure", CustomDialogButton.OK,
-                    (String)("Removal of venue\n" + venue.Name + "\nfrom your database failed."),
+                    "Removal of venue\n" + venue.Name + "\nfrom your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -511,7 +511,7 @@ namespace DanceWizard
             {
                 Log.Error("Database: AddRhythm: Rhythm: {@Rhythm} Exception: {@Exception}", rhythm, oledbException);
                 CustomDialogBox.ShowDialog("Add Rhythm Database Failure", CustomDialogButton.OK,
-                    (String)("Addition of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nto your database failed."),
+                    "Addition of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nto your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -529,7 +529,7 @@ namespace DanceWizard
                 {
                     Log.Error("Database: AddRhythm: Rhythm: {@Rhythm} Exception: {@Exception}", rhythm, oledbException);
                     CustomDialogBox.ShowDialog("Add Rhythm Database Failure", CustomDialogButton.OK,
-                        (String)("Addition of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nto your database failed."),
+                        "Addition of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nto your database failed.",
                         oledbException.Message);
                     return false;
                 }
@@ -600,7 +600,7 @@ namespace DanceWizard
             {
                 Log.Error("Database: UpdateRhythm: Rhythm: {@Rhythm} Exception: {@Exception}", rhythm, oledbException);
                 CustomDialogBox.ShowDialog("Update Rhythm Database Failure", CustomDialogButton.OK,
-                    (String)("Update to rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nin your database failed."),
+                    "Update to rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nin your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -660,7 +660,7 @@ namespace DanceWizard
             {
                 Log.Error("Database: RemoveRhythm: Rhythm: {@Rhythm} Exception: {@Exception}", rhythm, oledbException);
                 CustomDialogBox.ShowDialog("Remove Rhythm Database Failure", CustomDialogButton.OK,
-                     (String)("Removal of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nfrom your database failed."),
+                     "Removal of rhythm\n" + rhythm.Name + " (" + rhythm.Abbreviation + ")\nfrom your database failed.",
                      oledbException.Message);
                 return false;
             }
@@ -714,7 +714,7 @@ namespace DanceWizard
             {
                 Log.Error("Database: AddCategory: Category: {@Category} Exception: {@Exception}", category, oledbException);
                 CustomDialogBox.ShowDialog("Add Category Database Failure", CustomDialogButton.OK,
-                    (String)("Addition of category\n" + category.Name + "\nto your database failed."),
+                    "Addition of category\n" + category.Name + "\nto your database failed.",
                     oledbException.Message);
                 return false;
             }
@@ -733,7 +733,7 @@ namespace DanceWizard
                 {
                     Log.Error("Database: AddCategory: Category: {@Category} Exception: {@Exception}", category, oledbException);
                     CustomDialogBox.ShowDialog("Add Category Database Failure", CustomDialogButton.OK,
-                        (String)("Addition of category\n" + category.Name + "\nto your database failed."),
+                        "Addition of category\n" + category.Name + "\nto your database failed.",
                         oledbException.Message);
                     return false;
                 }
