@@ -609,15 +609,15 @@ namespace DanceWizard
             return true;
         }
 
-        internal void SetRhythmRecordSqlParameters(OleDbCommand cmd, Rhythm Rhythm)
+        internal void SetRhythmRecordSqlParameters(OleDbCommand cmd, Rhythm rhythm)
         {
-            cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = Rhythm.Name.Substring(0, Math.Min(Rhythm.Name.Length, Configuration.MaxLength_Rhythm_Name));
-            cmd.Parameters.Add("@Abbreviation", OleDbType.VarWChar).Value = Rhythm.Abbreviation;
+            cmd.Parameters.Add("@Rhythm", OleDbType.VarWChar).Value = rhythm.Name.Substring(0, Math.Min(rhythm.Name.Length, Configuration.MaxLength_Rhythm_Name));
+            cmd.Parameters.Add("@Abbreviation", OleDbType.VarWChar).Value = rhythm.Abbreviation;
 
             if (Configuration.RhythmHasField_BeatsPerMeasure)
-                cmd.Parameters.Add("@BeatsPerMeasure", OleDbType.Integer).Value = Rhythm.BeatsPerMeasure;
+                cmd.Parameters.Add("@BeatsPerMeasure", OleDbType.Integer).Value = rhythm.BeatsPerMeasure;
             if (Configuration.RhythmHasField_BeatsPerMinute)
-                cmd.Parameters.Add("@BeatsPerMinute", OleDbType.VarWChar).Value = Rhythm.BeatsPerMinute.ToString();
+                cmd.Parameters.Add("@BeatsPerMinute", OleDbType.VarWChar).Value = rhythm.BeatsPerMinute.ToString();
         }
 
         /// <summary>
