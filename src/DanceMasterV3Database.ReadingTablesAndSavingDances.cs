@@ -398,17 +398,17 @@ namespace DanceWizard
             var remoteProcessorDictionary = new Dictionary<int, RemoteControl.X10.X10CommandProcessor>();
             try
             {
-                var cmd2 = new OleDbCommand("select * from RemoteCodes", DatabaseConnection);
+                var cmd = new OleDbCommand("select * from RemoteCodes", DatabaseConnection);
 
-                OleDbDataAdapter adapter2 = new OleDbDataAdapter(cmd2);
-                DataTable table2 = new DataTable();
-                adapter2.Fill(table2);
-                DataView view2 = table2.AsDataView();
+                OleDbDataAdapter adapter = new OleDbDataAdapter(cmd);
+                DataTable table = new DataTable();
+                adapter.Fill(table);
+                DataView view = table.AsDataView();
                 for (int index = 1; index <= 3; index += 1)
                 {
                     remoteProcessorDictionary[index] = new RemoteControl.X10.X10CommandProcessor(true, index, "DanceMaster Code Set " + index.ToString());
                 }
-                foreach (DataRow row in table2.Rows)
+                foreach (DataRow row in table.Rows)
                 {
                     try
                     {
@@ -418,12 +418,12 @@ namespace DanceWizard
                         {
                             if (splitName[0].ToUpper() == "CM19A")
                             {
-                                var integer = int.Parse(splitName[1]);
-                                if (integer > 0)
+                                var codeSetNumber = int.Parse(splitName[1]);
+                                if (codeSetNumber > 0)
                                 {
-                                    if (!remoteProcessorDictionary.ContainsKey(integer))
+                                    if (!remoteProcessorDictionary.ContainsKey(codeSetNumber))
                                     {
-                                        remoteProcessorDictionary[integer] = new RemoteControl.X10.X10CommandProcessor(true, integer, "DanceMaster Code Set " + integer.ToString());
+                                        remoteProcessorDictionary[codeSetNumber] = new RemoteControl.X10.X10CommandProcessor(true, codeSetNumber, "DanceMaster Code Set " + codeSetNumber.ToString());
                                     }
                                 }
                             }
@@ -436,7 +436,7 @@ namespace DanceWizard
                 {
                     var xmtrId = "CM19A-" + kvpair.Key.ToString();
                     var remoteProcessor = kvpair.Value;
-                    foreach (DataRow row in table2.Rows)
+                    foreach (DataRow row in table.Rows)
                     {
                         try
                         {
