@@ -23,25 +23,25 @@ namespace DanceWizard
                     if (Configuration.DatabaseFeaturesSummary != DatabaseFeaturesSummary.AllFeaturesPresent &
                         promptForSchemaUpdate)
                     {
-                        string message1;
+                        string supportMessage;
                         var dontAskAgainFlag = this.AppSettings.SkipDatabaseUpdatePrompt;
                         switch (Configuration.DatabaseFeaturesSummary)
                         {
                             case DatabaseFeaturesSummary.NoFeaturesPresent:
-                                message1 =
+                                supportMessage =
                                     "Your database can be updated to support new DanceWizard features without breaking DanceMaster compatibility.";
                                 break;
                             case DatabaseFeaturesSummary.SomeFeaturesPresent:
-                                message1 = "Your database currently supports some but not all DanceWizard features.";
+                                supportMessage = "Your database currently supports some but not all DanceWizard features.";
                                 break;
                             default:
-                                message1 = "Your database currently supports some but not all DanceWizard features.";
+                                supportMessage = "Your database currently supports some but not all DanceWizard features.";
                                 break;
                         }
 
                         var updateDatabasePrompt = new CustomDialogBox("Update Database Prompt",
                             CustomDialogButton.YesNo,
-                            message1,
+                            supportMessage,
                             "Do you want to update it to support all DanceWizard features?", "Don't ask again",
                             dontAskAgainFlag);
                         updateDatabasePrompt.ShowDialog();
@@ -60,12 +60,12 @@ namespace DanceWizard
                     if (Configuration.DatabaseAllowZeroLengthSummary !=
                         DatabaseAllowZeroLengthSummary.NoFieldsNeedFixing)
                     {
-                        var updateDatabasePrompt2 = new CustomDialogBox("Update Database Fields Prompt",
+                        var allowZeroLengthPrompt = new CustomDialogBox("Update Database Fields Prompt",
                             CustomDialogButton.YesNo,
                             "Some database fields are incorrectly configured and may cause update failures.\nThese issues can be fixed without affecting DanceMaster compatibility.",
                             "Do you want to update your database to fix these issues?");
-                        updateDatabasePrompt2.ShowDialog();
-                        switch (updateDatabasePrompt2.Choice)
+                        allowZeroLengthPrompt.ShowDialog();
+                        switch (allowZeroLengthPrompt.Choice)
                         {
                             case CustomDialogChoice.Yes:
                                 UpdateDatabaseAllowZeroLength(true);
