@@ -49,8 +49,7 @@ namespace DanceWizard
         #region # Public Methods -------------------------------------------------------------
         public History Copy()
         {
-            History newHistory = new History(Id, Dance, Venue, Date, Floor, WasTaught, WasReviewed);
-            return newHistory;
+            return new History(Id, Dance, Venue, Date, Floor, WasTaught, WasReviewed);
         }
         public void Update(History other)
         {

@@ -45,8 +45,7 @@ namespace DanceWizard
 
     public override string ToString()
     {
-      string str = Color.ToString() + "[" + Offset.ToString() + ".." + (Offset + Length - 1).ToString() + "]";
-      return str;
+      return Color.ToString() + "[" + Offset.ToString() + ".." + (Offset + Length - 1).ToString() + "]";
     }
   }
 }
