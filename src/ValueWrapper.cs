@@ -7,7 +7,7 @@ namespace DanceWizard
         {
             public object Value
             {
-                get { return (object)GetValue(ValueProperty); }
+                get { return GetValue(ValueProperty); }
                 set { SetValue(ValueProperty, value); }
             }
 
