@@ -183,7 +183,7 @@ namespace DanceWizard
         }
 
         // A Dance.PhaseNumeric value; AnyPhase selects dances of any phase
-        public static readonly DependencyProperty SelectedPhaseProperty = DependencyProperty.Register("SelectedPhase", typeof(int), typeof(DanceSelectionFilter), new PropertyMetadata(-1, OnSelectionPropertyChanged));
+        public static readonly DependencyProperty SelectedPhaseProperty = DependencyProperty.Register("SelectedPhase", typeof(int), typeof(DanceSelectionFilter), new PropertyMetadata(AnyPhase, OnSelectionPropertyChanged));
         public int SelectedPhase
         {
             get { return (int)GetValue(SelectedPhaseProperty); }
