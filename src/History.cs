@@ -79,7 +79,7 @@ namespace DanceWizard
         public bool TryDestructure(object value, ILogEventPropertyValueFactory propertyValueFactory, out LogEventPropertyValue result)
         {
             // Check if it's the right type
-            if (!(value is History hpv))
+            if (!(value is History history))
             {
                 result = null;
                 return false;
@@ -87,13 +87,13 @@ namespace DanceWizard
 
             List<LogEventProperty> properties = new List<LogEventProperty>(50);
 
-            properties.Add(new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(hpv.Id)));
-            properties.Add(new LogEventProperty("Dance", propertyValueFactory.CreatePropertyValue(hpv.Dance?.DisplayName)));
-            properties.Add(new LogEventProperty("Venue", propertyValueFactory.CreatePropertyValue(hpv.Venue?.Name)));
-            properties.Add(new LogEventProperty("Date", propertyValueFactory.CreatePropertyValue(hpv.Date)));
-            properties.Add(new LogEventProperty("Floor", propertyValueFactory.CreatePropertyValue(hpv.Floor)));
-            properties.Add(new LogEventProperty("WasTaught", propertyValueFactory.CreatePropertyValue(hpv.WasTaught)));
-            properties.Add(new LogEventProperty("WasReviewed", propertyValueFactory.CreatePropertyValue(hpv.WasReviewed)));
+            properties.Add(new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(history.Id)));
+            properties.Add(new LogEventProperty("Dance", propertyValueFactory.CreatePropertyValue(history.Dance?.DisplayName)));
+            properties.Add(new LogEventProperty("Venue", propertyValueFactory.CreatePropertyValue(history.Venue?.Name)));
+            properties.Add(new LogEventProperty("Date", propertyValueFactory.CreatePropertyValue(history.Date)));
+            properties.Add(new LogEventProperty("Floor", propertyValueFactory.CreatePropertyValue(history.Floor)));
+            properties.Add(new LogEventProperty("WasTaught", propertyValueFactory.CreatePropertyValue(history.WasTaught)));
+            properties.Add(new LogEventProperty("WasReviewed", propertyValueFactory.CreatePropertyValue(history.WasReviewed)));
             result = new StructureValue(properties);
             return true;
         }
