@@ -46,7 +46,7 @@ namespace DanceWizard
                                     ILogEventPropertyValueFactory propertyValueFactory,
                                     out LogEventPropertyValue result)
         {
-            if (value is not BugReport s)
+            if (value is not BugReport bugReport)
             {
                 result = null;
                 return false;
@@ -54,11 +54,11 @@ namespace DanceWizard
 
             var properties = new List<LogEventProperty>(5)
             {
-                new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(s.Id, destructureObjects: false)),
-                new LogEventProperty("Guid", propertyValueFactory.CreatePropertyValue(s.Guid.ToString(), destructureObjects: false)),
-                new LogEventProperty("CreationDate", propertyValueFactory.CreatePropertyValue(s.CreationDate, destructureObjects: false)),
-                new LogEventProperty("EmailedDate", propertyValueFactory.CreatePropertyValue(s.EmailedDate, destructureObjects: false)),
-                new LogEventProperty("ShortDescription", propertyValueFactory.CreatePropertyValue(s.ShortDescription, destructureObjects: false))
+                new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(bugReport.Id, destructureObjects: false)),
+                new LogEventProperty("Guid", propertyValueFactory.CreatePropertyValue(bugReport.Guid.ToString(), destructureObjects: false)),
+                new LogEventProperty("CreationDate", propertyValueFactory.CreatePropertyValue(bugReport.CreationDate, destructureObjects: false)),
+                new LogEventProperty("EmailedDate", propertyValueFactory.CreatePropertyValue(bugReport.EmailedDate, destructureObjects: false)),
+                new LogEventProperty("ShortDescription", propertyValueFactory.CreatePropertyValue(bugReport.ShortDescription, destructureObjects: false))
             };
 
             result = new StructureValue(properties);

@@ -111,7 +111,7 @@ namespace DanceWizard
                                     out LogEventPropertyValue result)
         {
             {
-                if (value is not Category s)
+                if (value is not Category category)
                 {
                     result = null;
                     return false;
@@ -123,11 +123,11 @@ namespace DanceWizard
                 {
                     new LogEventProperty(
                         "Id",
-                        propertyValueFactory.CreatePropertyValue(s.Id, destructureObjects: false)),
+                        propertyValueFactory.CreatePropertyValue(category.Id, destructureObjects: false)),
 
                     new LogEventProperty(
                         "Name",
-                        propertyValueFactory.CreatePropertyValue(s.Name,destructureObjects: false))
+                        propertyValueFactory.CreatePropertyValue(category.Name,destructureObjects: false))
                 };
 
                 // A structure is an array of name-value pairs:

@@ -128,7 +128,7 @@ namespace DanceWizard
                                     ILogEventPropertyValueFactory propertyValueFactory,
                                     out LogEventPropertyValue result)
         {
-            if (value is not Venue s)
+            if (value is not Venue venue)
             {
                 result = null;
                 return false;
@@ -136,10 +136,10 @@ namespace DanceWizard
 
             var properties = new List<LogEventProperty>(4)
             {
-                new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(s.Id, destructureObjects: false)),
-                new LogEventProperty("Name", propertyValueFactory.CreatePropertyValue(s.Name, destructureObjects: false)),
-                new LogEventProperty("VenueType", propertyValueFactory.CreatePropertyValue(s.VenueType, destructureObjects: false)),
-                new LogEventProperty("Hall", propertyValueFactory.CreatePropertyValue(s.Hall, destructureObjects: false))
+                new LogEventProperty("Id", propertyValueFactory.CreatePropertyValue(venue.Id, destructureObjects: false)),
+                new LogEventProperty("Name", propertyValueFactory.CreatePropertyValue(venue.Name, destructureObjects: false)),
+                new LogEventProperty("VenueType", propertyValueFactory.CreatePropertyValue(venue.VenueType, destructureObjects: false)),
+                new LogEventProperty("Hall", propertyValueFactory.CreatePropertyValue(venue.Hall, destructureObjects: false))
             };
 
             result = new StructureValue(properties);
