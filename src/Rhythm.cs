@@ -21,12 +21,12 @@ namespace DanceWizard
       BeatsPerMinute = new BeatsPerMinuteRange ();
       }
 
-    public Rhythm (int id, string name, string abbreviation, int bpm, BeatsPerMinuteRange bpmRange) : this ()
+    public Rhythm (int id, string name, string abbreviation, int beatsPerMeasure, BeatsPerMinuteRange bpmRange) : this ()
       {
       Id = id;
       Name = this.AppContext.EnglishUS_TextInfo.ToTitleCase (name.ToLower ());
       Abbreviation = abbreviation.Trim ();
-      BeatsPerMeasure = bpm;
+      BeatsPerMeasure = beatsPerMeasure;
       BeatsPerMinute = bpmRange;
       }
 
