@@ -102,13 +102,13 @@ namespace DanceWizard.Controls
             }
         }
 
-        double OriginalVerticalScrollBarWidthKey;
+        double OriginalVerticalScrollBarWidth;
         Thickness OriginalPadding;
         public CustomComboBox()
         {
             this.Style = this.TryFindResource("CustomComboBoxStyle") as Style;
 
-            this.OriginalVerticalScrollBarWidthKey = (double)this.TryFindResource(SystemParameters.VerticalScrollBarWidthKey);
+            this.OriginalVerticalScrollBarWidth = (double)this.TryFindResource(SystemParameters.VerticalScrollBarWidthKey);
             this.OriginalPadding = this.Padding;
 
             this.PropertyChanged += new PropertyChangedEventHandler(CustomComboBox_PropertyChanged);
@@ -171,7 +171,7 @@ namespace DanceWizard.Controls
                 {
                     case HorizontalAlignment.Left:
                         {
-                            this.Padding = new Thickness(OriginalPadding.Left + this.OriginalVerticalScrollBarWidthKey, OriginalPadding.Top, OriginalPadding.Right, OriginalPadding.Bottom);
+                            this.Padding = new Thickness(OriginalPadding.Left + this.OriginalVerticalScrollBarWidth, OriginalPadding.Top, OriginalPadding.Right, OriginalPadding.Bottom);
                             break;
                         }
                     case HorizontalAlignment.Center:
@@ -181,7 +181,7 @@ namespace DanceWizard.Controls
                         }
                     case HorizontalAlignment.Right:
                         {
-                            this.Padding = new Thickness(OriginalPadding.Left, OriginalPadding.Top, OriginalPadding.Right + this.OriginalVerticalScrollBarWidthKey, OriginalPadding.Bottom);
+                            this.Padding = new Thickness(OriginalPadding.Left, OriginalPadding.Top, OriginalPadding.Right + this.OriginalVerticalScrollBarWidth, OriginalPadding.Bottom);
                             break;
                         }
                 }
@@ -192,7 +192,7 @@ namespace DanceWizard.Controls
                 base.Focusable = this.Focusable;
                 base.IsHitTestVisible = this.IsHitTestVisible;
 
-                this.Resources[SystemParameters.VerticalScrollBarWidthKey] = this.OriginalVerticalScrollBarWidthKey;
+                this.Resources[SystemParameters.VerticalScrollBarWidthKey] = this.OriginalVerticalScrollBarWidth;
 
                 switch (this.HorizontalContentAlignment)
                 {
@@ -203,7 +203,7 @@ namespace DanceWizard.Controls
                         }
                     case HorizontalAlignment.Center:
                         {
-                            this.Padding = new Thickness(OriginalPadding.Left, OriginalPadding.Top, OriginalPadding.Right - this.OriginalVerticalScrollBarWidthKey, OriginalPadding.Bottom);
+                            this.Padding = new Thickness(OriginalPadding.Left, OriginalPadding.Top, OriginalPadding.Right - this.OriginalVerticalScrollBarWidth, OriginalPadding.Bottom);
                             break;
                         }
                     case HorizontalAlignment.Right:
