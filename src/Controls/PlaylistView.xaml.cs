@@ -466,19 +466,19 @@ namespace DanceWizard.Controls
 			ListView listView = sender as ListView;
 
 			// Make list item selected on right click and deslect if the list itself is selected away from items
-			UIElement obj = listView.InputHitTest (e.GetPosition (listView)) as UIElement;
-			while (obj != null) 
+			UIElement element = listView.InputHitTest (e.GetPosition (listView)) as UIElement;
+			while (element != null) 
 			{
-				if (obj is ListViewItem)
+				if (element is ListViewItem)
 				{
 					break;
 				}
-				else if (obj is ScrollViewer)
+				else if (element is ScrollViewer)
 				{
 					listView.SelectedItem = null;
 					break;
 				}
-				obj = System.Windows.Media.VisualTreeHelper.GetParent (obj) as UIElement;
+				element = System.Windows.Media.VisualTreeHelper.GetParent (element) as UIElement;
 			}
 		}
 
