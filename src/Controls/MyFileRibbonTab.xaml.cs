@@ -26,8 +26,8 @@ namespace DanceWizard.Controls
             {
                 mi.Items.Clear();
 
-                foreach (string i in AppContext.DatabaseMRUList)
-                    AddDatabaseSubmenuItem(mi, i);
+                foreach (string fileName in AppContext.DatabaseMRUList)
+                    AddDatabaseSubmenuItem(mi, fileName);
                 mi.Items.Add(new RibbonSeparator());
                 RibbonMenuItem  nmi = new RibbonMenuItem();
                 nmi.Header = "Browse for database";
