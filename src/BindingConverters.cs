@@ -105,15 +105,15 @@ namespace DanceWizard
                 string outputList = "";
 
                 // concatenate it into a string of rhythm abbreviations
-                foreach (Rhythm x in rhythmList)
+                foreach (Rhythm rhythm in rhythmList)
                 {
                     if (outputList != "")
                     {
-                        outputList += "/" + x.Abbreviation;
+                        outputList += "/" + rhythm.Abbreviation;
                     }
                     else
                     {
-                        outputList = x.Abbreviation;
+                        outputList = rhythm.Abbreviation;
                     }
                 }
 
