@@ -34,9 +34,9 @@ namespace DanceWizard.Support
             CollectionChanged += items_CollectionChanged;
             foreach (var item in collection)
             {
-                INotifyPropertyChanged i = (INotifyPropertyChanged)item;
+                INotifyPropertyChanged notifier = (INotifyPropertyChanged)item;
 
-                i.PropertyChanged += item_PropertyChanged;
+                notifier.PropertyChanged += item_PropertyChanged;
             }
         }
 
