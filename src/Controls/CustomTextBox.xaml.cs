@@ -49,7 +49,7 @@ namespace DanceWizard.Controls
 		}
 		#endregion TextAlignment
 		#region MaxLength
-		public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(CustomTextBox), new UIPropertyMetadata((int)0));
+		public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(CustomTextBox), new UIPropertyMetadata(0));
 		[Description("Maximum text length allowed."), Category("CustomTextBox"), DefaultValue(0)]
 		public int MaxLength
 		{
@@ -104,7 +104,7 @@ namespace DanceWizard.Controls
 
 
 		//Length of the typed search term to begin filtering
-		public static readonly DependencyProperty MinimumSearchLengthProperty = DependencyProperty.Register("MinimumSearchLength", typeof(int), typeof(CustomTextBox), new UIPropertyMetadata((int)3));
+		public static readonly DependencyProperty MinimumSearchLengthProperty = DependencyProperty.Register("MinimumSearchLength", typeof(int), typeof(CustomTextBox), new UIPropertyMetadata(3));
 		[Description("Length of the search string that triggers filtering."), Category("CustomTextBox"), DefaultValue(0)]
 		public int MinimumSearchLength
 		{

@@ -343,12 +343,12 @@ namespace DanceWizard.Controls
                     System.Text.StringBuilder builder = new System.Text.StringBuilder();
                     TimeSpan timeSpan = SourcePlaylist.Duration;
 
-                    if (((int)timeSpan.Days) >= 1)
+                    if (timeSpan.Days >= 1)
                     {
                         builder.Append(timeSpan.ToString(@"%d") + "d ");
                     }
 
-                    if (((int)timeSpan.Hours) >= 1)
+                    if (timeSpan.Hours >= 1)
                     {
                         builder.Append(@timeSpan.ToString(@"h\:mm\:ss"));
                     }
@@ -911,7 +911,7 @@ namespace DanceWizard.Controls
                 Dispatcher.Invoke(() =>
                 {
                     ScrollViewer scrollViewer = Utility.GetScrollViewer(PlaylistList) as ScrollViewer;
-                    scrollViewer.ScrollToVerticalOffset((double)index);
+                    scrollViewer.ScrollToVerticalOffset(index);
                 });
 
             });

@@ -28,7 +28,7 @@ namespace DanceWizard.Controls
 
         public static readonly DependencyProperty ColorProperty =
         DependencyProperty.Register("Color", typeof(System.Drawing.Color), typeof(PopupColorPicker),
-            new FrameworkPropertyMetadata((System.Drawing.Color) System.Drawing.Color.Black, new PropertyChangedCallback(Color_PropertyChanged)) { BindsTwoWayByDefault = true, DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged});
+            new FrameworkPropertyMetadata(System.Drawing.Color.Black, new PropertyChangedCallback(Color_PropertyChanged)) { BindsTwoWayByDefault = true, DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged});
 
         [Description("Color."), Category("PopupColorPicker"), DefaultValue(null)]
         private static void Color_PropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
