@@ -127,18 +127,18 @@ namespace DanceWizard.Controls
             var height = (int)(Height * ratioDownFromTop);
             var pt = GetPositionFromCharIndex(GetFirstCharIndexFromLine(lineNumber));
             var zeroPoint = new Point(0, 0);
-            IntPtr ptrWparam = SendMessage(Handle, 0x04DD, IntPtr.Zero, ref zeroPoint);
+            SendMessage(Handle, 0x04DD, IntPtr.Zero, ref zeroPoint);
             pt.X = 0;
             pt.Y += zeroPoint.Y - height;
-            IntPtr ptrWparam2 = SendMessage(Handle, 0x04DE, IntPtr.Zero, ref pt);
+            SendMessage(Handle, 0x04DE, IntPtr.Zero, ref pt);
         }
 
         public void ScrollFixedPercentage(double percentageOfHeight)
         {
             var pt = new Point(0, 0);
-            IntPtr ptrWparam = SendMessage(Handle, 0x04DD, IntPtr.Zero, ref pt);
+            SendMessage(Handle, 0x04DD, IntPtr.Zero, ref pt);
             pt.Y += (int)(Height * percentageOfHeight);
-            IntPtr ptrWparam2 = SendMessage(Handle, 0x04DE, IntPtr.Zero, ref pt);
+            SendMessage(Handle, 0x04DE, IntPtr.Zero, ref pt);
         }
 
         public void SuspendDrawing()

@@ -12,15 +12,13 @@ namespace DanceWizard.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var color = (Color)value;
-            var produceColor = Color.FromArgb(color.A, color.R, color.G, color.B);
-            return new SolidColorBrush(produceColor);
+            return new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var brush = (SolidColorBrush)value;
-            var outColor = Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B);
-            return outColor;
+            return Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B);
         }
     }
 }
