@@ -15,7 +15,7 @@ namespace DanceWizard
             InitializeComponent();
             DataContext = this;
             Title = title;
-            Closed += LicenseAgreementWindow_Closed;
+            Closed += RichTextDocumentWindow_Closed;
 
             WindowConfiguration = new WindowConfiguration(title.Replace(" ", "") + "Window", 1000, 800, double.NaN, double.NaN, WindowState.Normal);
 
@@ -38,7 +38,7 @@ namespace DanceWizard
             }
         }
 
-        private void LicenseAgreementWindow_Closed(object sender, EventArgs e)
+        private void RichTextDocumentWindow_Closed(object sender, EventArgs e)
         {
             WindowConfiguration.Save();
         }
