@@ -42,7 +42,7 @@ namespace DanceWizard
       this.WindowConfiguration = new WindowConfiguration("PromptTextInputWindow", 900, 690);
       this.DataContext = this;
 
-      this.ContentRendered += PromptNoteWindow_ContentRendered;
+      this.ContentRendered += PromptTextInputWindow_ContentRendered;
 
       this.Description = description;
       this.CurrentValueLabel = currentValueLabel;
@@ -65,7 +65,7 @@ namespace DanceWizard
       this.WindowConfiguration.Save();
     }
 
-    private void PromptNoteWindow_ContentRendered(object sender, EventArgs e)
+    private void PromptTextInputWindow_ContentRendered(object sender, EventArgs e)
     {
       this.NewValueBox.SelectAll();
     }
