@@ -60,10 +60,10 @@ namespace DanceWizard
 
         private void SetDatabaseBackupFileName()
         {
-            string suffix = Path.GetFileNameWithoutExtension(AppContext.DatabaseFileName);
+            string baseName = Path.GetFileNameWithoutExtension(AppContext.DatabaseFileName);
             string ext = Path.GetExtension(AppContext.DatabaseFileName);
             
-            string newname = suffix;
+            string newname = baseName;
             if (AddDateToBackupFileName)
             {
                 newname = newname + "-" + DateTime.Now.ToString("yyyy_MM_dd");
