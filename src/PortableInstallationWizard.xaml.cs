@@ -1139,7 +1139,7 @@ namespace DanceWizard
 					}
 					if (value.StartsWith(AppContext.BaseDirectoryPath))
 					{
-						value = (string)value.Replace(AppContext.BaseDirectoryPath, "My Dances");
+						value = value.Replace(AppContext.BaseDirectoryPath, "My Dances");
 						changed = true;
 					}
 					if (changed) { settings.SetValue(section, key, value); }
