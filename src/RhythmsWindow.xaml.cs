@@ -228,11 +228,11 @@ namespace DanceWizard
 
                 if (unusedRhythms.Count > 0)
                 {
-                    string s = "Remove the following rhythm" + (unusedRhythms.Count > 1 ? "s?" : "?");
+                    string message = "Remove the following rhythm" + (unusedRhythms.Count > 1 ? "s?" : "?");
                     CustomDialogBox dlg = new(
                                         "Remove Rhythm Confirmation",
                                         CustomDialogButton.YesNo,
-                                        s);
+                                        message);
                     dlg.SetDisplayListInfo(DeleteRhythmColumnLayout, AppContext.CreateRhythmColumnCollection(), unusedRhythms, true);
                     dlg.ShowDialog();
                     DeleteRhythmColumnLayout = dlg.ListColumnLayout;

@@ -195,11 +195,11 @@ namespace DanceWizard
                     venues.Add(venue);
                 }
 
-                string s = "Remove the following venue" + (venues.Count > 1 ? "s?" : "?");
+                string message = "Remove the following venue" + (venues.Count > 1 ? "s?" : "?");
                 CustomDialogBox dlg = new(
                                     "Remove Venue Confirmation",
                                     CustomDialogButton.YesNo,
-                                    s);
+                                    message);
                 dlg.SetDisplayListInfo(DeleteVenueColumnLayout, AppContext.CreateVenueColumnCollection(), venues, true);
                 dlg.ShowDialog();
                 DeleteVenueColumnLayout = dlg.ListColumnLayout;
