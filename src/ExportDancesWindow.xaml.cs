@@ -524,11 +524,11 @@ namespace DanceWizard
           {
           if (overwriteExistingModule == false)
             {
-            CustomDialogBox myDialog2 = new CustomDialogBox("Allow Module Overwrite", CustomDialogButton.YesNo,
+            CustomDialogBox overwriteDialog = new CustomDialogBox("Allow Module Overwrite", CustomDialogButton.YesNo,
               Path.GetFileName(module.ModuleFileName) + " currently exists.", "Proceed with overwrite?", null, checkBoxIsChecked: false);
-            myDialog2.ShowDialog();
-            Log.Information("ExportDancesWindow: Overwrite existing module '{File}' Choice: {Choice}", module.ModuleFileName, myDialog2.Choice);
-            switch (myDialog2.Choice)
+            overwriteDialog.ShowDialog();
+            Log.Information("ExportDancesWindow: Overwrite existing module '{File}' Choice: {Choice}", module.ModuleFileName, overwriteDialog.Choice);
+            switch (overwriteDialog.Choice)
               {
               case CustomDialogChoice.Yes:
                 overwriteExistingModule = true;
